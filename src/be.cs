@@ -1,0 +1,43 @@
+using UnityEngine;
+internal class EmptyPlaceholder
+{
+    public EmptyPlaceholder()
+    {
+    }
+}
+
+/// <summary>
+/// A panel moves Closed, Opening, Open, Closing, then back to Closed.
+/// </summary>
+public enum PanelState
+{
+	Closed,
+	Opening,
+	Open,
+	Closing,
+}
+
+/// <summary>
+/// Order follows one move, from sliding in to game over.
+/// </summary>
+public enum PlayState
+{
+	None,
+    SlidingIn,
+    WaitingToPlay,
+    StartMove,
+    ChoosingTile,
+    ChoosingPosition,
+    DroppingTile,
+    ShowingLineEffects,
+    ShowingBlocked,
+    TurnEnded,
+    WaitingForRemotePlayer,
+    WaitingForAIPlayerToStart,
+    RunningAI,
+    ShowingChatBubble,
+    AnimatingHighlights,
+    EndOfMove,
+    GameOver,
+    GameOverShown
+}
