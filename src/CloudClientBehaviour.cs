@@ -279,7 +279,7 @@ public class CloudClientBehaviour : CloudBuilder
 			errorCode = 0;
 			errorString = null;
 			
-			CloudBuilder_Match_InviteFriends(matchID, Json.Serialize(friendList), -1);
+			CloudBuilder_Match_InviteFriends(matchID, Json.Serialize(friendList), -1, null);
 			isExecuting = true;
 			return true;
 		}
@@ -302,7 +302,7 @@ public class CloudClientBehaviour : CloudBuilder
 			errorCode = 0;
 			errorString = null;
 			
-			CloudBuilder_Match_JoinMatch(matchID, accept);
+			CloudBuilder_Match_JoinMatch(matchID, accept, null);
 			isExecuting = true;
 			return true;
 		}

@@ -285,8 +285,8 @@ public class DataStorage
                 else
                 {
                     // The stored state becomes a resignation decided by the local tile colour:
-                    // Black gives ResignedWhite, anything else gives ResignedBlack.
-                    modelToDelete.state = (modelToDelete.Player.tileColour == TileColour.Black) ? GameState.ResignedWhite : GameState.ResignedBlack;
+                    // Dark gives DarkResigned, anything else gives LightResigned.
+                    modelToDelete.state = (modelToDelete.Player.tileColour == TileColour.Dark) ? GameState.DarkResigned : GameState.LightResigned;
                     // Destroy takes precedence. If both flags are true, only DestroyMatch is
                     // called. If neither is true, the state change is not sent anywhere.
                     if ((modelToDelete.matchID != null) && (a_destroyInCloud == true))

@@ -1,4 +1,3 @@
-using Mijnlieff.Scripts.FloatyThings;
 using UnityEngine;
 using System.Collections;
  

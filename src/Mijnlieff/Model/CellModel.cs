@@ -38,7 +38,7 @@ namespace Mijnlieff.Model {
 		/// </summary>
 		public bool Deserialize(string a_str) {
 			if(a_str != string.Empty) {
-				TileColour tileColour = (a_str[0]=='^')?TileColour.light:TileColour.dark;
+				TileColour tileColour = (a_str[0]=='^')?TileColour.Light:TileColour.Dark;
 
 				TileType tileType = TileModel.GetTypeFromSymbol(a_str[1]);
 

@@ -58,7 +58,8 @@ namespace Mijnlieff.Model
 	{
 		Local,
 		AI,
-		Remote
+		Remote,
+		Anonymous
 	}
 
 	public enum ToughnessType

@@ -208,7 +208,7 @@ namespace Mijnlieff.Model
 
 			// Busy-waits until the worker leaves NotStarted, so callers never see a thread that
 			// has not begun yet.
-			while (ai.AiState == WorkingState.NotStarted)
+			while (ai.AiState == WorkingState.None)
 			{
 				Thread.Sleep(1);
 			}
@@ -277,7 +277,7 @@ namespace Mijnlieff.Model
 				UnityEngine.Debug.Log("Asking AI to finish (at " + aiRunTime + " of " + CurrentPlayer.vikingModel.aiMaxThinkTime + "s; AI progress " + (int)(aiProgress * 100) + "%)");
 				ai.AiInstruction = WorkingInstruction.ReturnBestNow;
 			}
-			else if (maxProgress > 0.90f && ai.AiInstruction == WorkingInstruction.NoInstruction)
+			else if (maxProgress > 0.90f && ai.AiInstruction == WorkingInstruction.Continue)
 			{
 				UnityEngine.Debug.Log("Asking AI to hurry (at " + aiRunTime + " of " + CurrentPlayer.vikingModel.aiMaxThinkTime + "s; AI progress " + (int)(aiProgress * 100) + "%)");
 				ai.AiInstruction = WorkingInstruction.BeQuick;

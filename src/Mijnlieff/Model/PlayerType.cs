@@ -1,15 +1,5 @@
 namespace Mijnlieff.Model
 {
-	/// <summary>
-	/// The declaration order is used by Identity.CompareTo for sorting.
-	/// </summary>
-	public enum PlayerType
-	{
-		Local,
-		Remote,
-		AI,
-	};
-	
 	public static class PlayerTypeExtensions
 	{
 		public static bool IsHuman (this PlayerType a_player)

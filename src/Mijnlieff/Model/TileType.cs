@@ -1,14 +1,5 @@
 namespace Mijnlieff.Model
 {
-	public enum TileType
-	{
-		Short,
-		Long,
-		Square,
-		Pawn,
-		Empty,
-	};
-	
 	public static class TileTypeExtensions
 	{
 		/// <summary>

@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 
 using MiniJSON;
-using SELROZA.Operations;
-using SELROZA.Deeplinking;
 
 namespace SELROZA.AppStore
 {
@@ -335,7 +333,7 @@ public abstract class AppStore
 
 	public void Load()
 	{
-		string json = DataStorage.GetEncryptedString ("asp");
+		string json = DataStorage.GetEncryptedString ("asp", null);
 		if(!String.IsNullOrEmpty(json))
 		{
 			try

@@ -1,0 +1,352 @@
+// Stand-in for the game engine (UnityEngine): the camera's projection, and what stands for the
+// renderer and sound - materials, textures, lights, particles, audio - which keep their state and
+// draw or play nothing. Resources.Load reads the files under src/Resources (copied beside the
+// program) and the prefabs that the start registers.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum RenderingPath
+	{
+		UsePlayerSettings,
+		VertexLit,
+		Forward,
+		DeferredLighting
+	}
+
+	public enum CameraClearFlags
+	{
+		Skybox,
+		SolidColor,
+		Depth,
+		Nothing
+	}
+
+	public class Camera : Behaviour
+	{
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		public bool orthographic;
+		public float orthographicSize = 5f;
+		public int cullingMask = -1;
+		public float depth;
+		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
+		public Color backgroundColor = Color.black;
+		public CameraClearFlags clearFlags;
+
+		public static Camera main
+		{
+			get
+			{
+				return Engine.AllSceneObjects()
+					.Where(go => go.activeInHierarchy && go.tag == "MainCamera")
+					.Select(go => go.GetComponent<Camera>())
+					.FirstOrDefault(c => c != null && c.enabled);
+			}
+		}
+
+		public float aspect
+		{
+			get { return (float)Screen.width / Screen.height; }
+		}
+
+		public int pixelWidth
+		{
+			get { return Screen.width; }
+		}
+
+		public int pixelHeight
+		{
+			get { return Screen.height; }
+		}
+
+		public Ray ScreenPointToRay(Vector3 a_point)
+		{
+			float x = 2f * a_point.x / Screen.width - 1f;
+			float y = 2f * a_point.y / Screen.height - 1f;
+			Transform t = transform;
+			if (orthographic)
+			{
+				Vector3 origin = t.position + t.right * (x * orthographicSize * aspect) + t.up * (y * orthographicSize);
+				return new Ray(origin, t.forward);
+			}
+			float tan = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+			Vector3 local = new Vector3(x * tan * aspect, y * tan, 1f);
+			return new Ray(t.position, t.rotation * local);
+		}
+
+		/// <summary>
+		/// Pixels from the bottom left, and the distance in front of the camera as z.
+		/// </summary>
+		public Vector3 WorldToScreenPoint(Vector3 a_position)
+		{
+			Transform t = transform;
+			Vector3 local = Quaternion.Inverse(t.rotation) * (a_position - t.position);
+			float x, y;
+			if (orthographic)
+			{
+				x = local.x / (orthographicSize * aspect);
+				y = local.y / orthographicSize;
+			}
+			else
+			{
+				float tan = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+				x = local.x / (local.z * tan * aspect);
+				y = local.y / (local.z * tan);
+			}
+			return new Vector3((x + 1f) / 2f * Screen.width, (y + 1f) / 2f * Screen.height, local.z);
+		}
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string a_name)
+		{
+			return new Shader { name = a_name };
+		}
+	}
+
+	public class Material : Object
+	{
+		public Shader shader;
+		public Color color = Color.white;
+		public Texture mainTexture;
+
+		public Material(Shader a_shader)
+		{
+			shader = a_shader;
+		}
+
+		public Material(Material a_source)
+		{
+			shader = a_source.shader;
+			color = a_source.color;
+			mainTexture = a_source.mainTexture;
+		}
+	}
+
+	public class Renderer : Component
+	{
+		public bool enabled = true;
+		public Material material;
+		public Material sharedMaterial;
+		public Material[] materials = new Material[0];
+	}
+
+	public class MeshRenderer : Renderer
+	{
+	}
+
+	public class Texture : Object
+	{
+		public int width;
+		public int height;
+	}
+
+	public enum TextureFormat
+	{
+		ARGB32,
+		RGB24,
+		RGBA32
+	}
+
+	public class Texture2D : Texture
+	{
+		internal byte[] data;
+
+		public Texture2D(int a_width, int a_height)
+		{
+			width = a_width;
+			height = a_height;
+		}
+
+		public Texture2D(int a_width, int a_height, TextureFormat a_format, bool a_mipmap) : this(a_width, a_height)
+		{
+		}
+
+		/// <summary>
+		/// Takes a PNG's size from its header; the picture itself is only kept.
+		/// </summary>
+		public bool LoadImage(byte[] a_data)
+		{
+			if (a_data == null || a_data.Length < 24 || a_data[1] != 'P' || a_data[2] != 'N' || a_data[3] != 'G')
+			{
+				width = height = 8;
+				return false;
+			}
+			width = (a_data[16] << 24) | (a_data[17] << 16) | (a_data[18] << 8) | a_data[19];
+			height = (a_data[20] << 24) | (a_data[21] << 16) | (a_data[22] << 8) | a_data[23];
+			data = a_data;
+			return true;
+		}
+
+		public byte[] EncodeToPNG()
+		{
+			return data;
+		}
+
+		public void Apply()
+		{
+		}
+	}
+
+	public class TextAsset : Object
+	{
+		internal byte[] data;
+
+		public string text
+		{
+			get { return System.Text.Encoding.UTF8.GetString(data); }
+		}
+
+		public byte[] bytes
+		{
+			get { return data; }
+		}
+
+		public override string ToString()
+		{
+			return text;
+		}
+	}
+
+	public class AudioClip : Object
+	{
+	}
+
+	public class AudioSource : Behaviour
+	{
+		public AudioClip clip;
+		public float volume = 1f;
+		public float pitch = 1f;
+		public bool loop;
+		public bool mute;
+		internal int playCount;
+
+		public bool isPlaying
+		{
+			get { return false; }
+		}
+
+		public void Play()
+		{
+			playCount++;
+		}
+
+		public void Stop()
+		{
+		}
+
+		public void PlayOneShot(AudioClip a_clip)
+		{
+			playCount++;
+		}
+
+		public void PlayOneShot(AudioClip a_clip, float a_volume)
+		{
+			playCount++;
+		}
+	}
+
+	public enum LightType
+	{
+		Spot,
+		Directional,
+		Point
+	}
+
+	public class Light : Behaviour
+	{
+		public float intensity = 1f;
+		public Color color = Color.white;
+		public LightType type = LightType.Directional;
+		public float range = 10f;
+		public float spotAngle = 30f;
+	}
+
+	public class ParticleSystem : Component
+	{
+		internal bool playing;
+
+		public bool isPlaying
+		{
+			get { return playing; }
+		}
+
+		public void Play()
+		{
+			playing = true;
+		}
+
+		public void Stop()
+		{
+			playing = false;
+		}
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, Object> s_registered = new Dictionary<string, Object>();
+
+		/// <summary>
+		/// src/Resources, which the build copies beside the program.
+		/// </summary>
+		internal static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+		internal static void Register(string a_path, Object a_asset)
+		{
+			s_registered[a_path] = a_asset;
+		}
+
+		public static Object Load(string a_path)
+		{
+			return Load(a_path, typeof(Object));
+		}
+
+		public static Object Load(string a_path, Type a_type)
+		{
+			if (s_registered.TryGetValue(a_path, out Object asset))
+			{
+				if (asset is GameObject go && typeof(Component).IsAssignableFrom(a_type))
+				{
+					return go.GetComponent(a_type);
+				}
+				return a_type.IsInstanceOfType(asset) ? asset : null;
+			}
+			string directory = Path.GetDirectoryName(Path.Combine(root, a_path));
+			if (!Directory.Exists(directory))
+			{
+				return null;
+			}
+			string file = Directory.GetFiles(directory, Path.GetFileName(a_path) + ".*").OrderBy(f => f).FirstOrDefault();
+			if (file == null)
+			{
+				return null;
+			}
+			byte[] data = File.ReadAllBytes(file);
+			string extension = Path.GetExtension(file).ToLowerInvariant();
+			Object loaded;
+			if (extension == ".png" || extension == ".jpg")
+			{
+				Texture2D texture = new Texture2D(2, 2);
+				texture.LoadImage(data);
+				loaded = texture;
+			}
+			else
+			{
+				loaded = new TextAsset { data = data };
+			}
+			loaded.name = Path.GetFileName(a_path);
+			return a_type.IsInstanceOfType(loaded) ? loaded : null;
+		}
+
+		public static T Load<T>(string a_path) where T : Object
+		{
+			return (T)Load(a_path, typeof(T));
+		}
+	}
+}
