@@ -271,8 +271,8 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			}
 	        LightsBehaviour.LightingLevel lighting =
 				(gameModel.CurrentPlayer.type == PlayerType.Remote) ?
-				LightsBehaviour.LightingLevel.OpponentsTurn :
-				LightsBehaviour.LightingLevel.YourTurn;
+				LightsBehaviour.LightingLevel.Waiting :
+				LightsBehaviour.LightingLevel.Full;
 	        lightsBehaviour.SetLevel(lighting, true);
 	    }
 	    else
@@ -1742,8 +1742,8 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		AnimateHudIcons();
 		lightsBehaviour.SetLevel(
 				(playState == PlayState.WaitingForRemotePlayer) ?
-				LightsBehaviour.LightingLevel.OpponentsTurn :
-				LightsBehaviour.LightingLevel.YourTurn,
+				LightsBehaviour.LightingLevel.Waiting :
+				LightsBehaviour.LightingLevel.Full,
 						true);
 	}
 	
@@ -1879,7 +1879,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			// Named challenges from Erik
 			if(gameModel.CurrentPlayer.type == PlayerType.Local &&
 				gameModel.Opponent != null && gameModel.HasVikingOpponent() &&
-				gameModel.Opponent.iconName.Equals("eric"))
+				gameModel.Opponent.iconName.Equals("erik"))
 			{
 				// Our score is whichever slot is local.
 				int myScore = gameModel.players[0].type == PlayerType.Local ? gameModel.scoreList[0] : gameModel.scoreList[1];

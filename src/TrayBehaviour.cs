@@ -479,7 +479,8 @@ public class TrayBehaviour : MonoBehaviour
 	public enum HoverState {
 		None,
 		OverTable,
-		OverBoard
+		OverBoard,
+		OverInvalidSquare
 	}
 
 

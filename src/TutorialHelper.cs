@@ -110,10 +110,10 @@ public class TutorialHelper {
 		// each.
 		ShowMessage(Message.Welcome, true, 998f);
 		ShowMessage(Message.InstructPickup, false, 998f);
-		if (a_state==PlayState.WaitingToPlay) {
+		if (a_state==PlayState.WaitingToPlay || a_state==PlayState.WaitingForTutorial) {
 			// Allow tutorial continue to its final transition:
 			if ((notificationPanel.notificationQueue.Count==0 || !notificationPanel.notificationQueue[0].activateScreenHider)) {
-				gameController.playState = PlayState.StartMove;
+				gameController.playState = (a_state==PlayState.WaitingToPlay) ? PlayState.StartMove : PlayState.EndOfMove;
 			}
 		}
 		if (a_state==PlayState.GameOver && notificationPanel.notificationQueue.Count==0) {

@@ -101,7 +101,7 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 			defeatToUnlockLabel.gameObject.SetActive (true);
 			// Places the label one board spacing below the last row of boards.
 			defeatToUnlockLabel.transform.localPosition = new Vector3 (0, layoutCheckboxesParent.localPosition.y + y - maxBoardWidth, layoutCheckboxesParent.localPosition.z);
-			string Name = Localization.Localize(viking.sex == VikingSex.Male? "VikingIntro_DefeatToUnlockMale": "VikingIntro_DefeatToUnlockFemale");
+			string Name = Localization.Localize(viking.sex == VikingModel.Sex.Male? "VikingIntro_DefeatToUnlockMale": "VikingIntro_DefeatToUnlockFemale");
 			Name = Name.Replace("#N", viking.identity.name);
 			Name = Name.Replace("#L", Localization.Localize ("TrayLayout_" + preferredBoard[0].name));
 			defeatToUnlockLabel.text = Name;

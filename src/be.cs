@@ -17,6 +17,14 @@ public enum PanelState
 	Closing,
 }
 
+public static class PanelStateExtensions
+{
+	public static bool IsMoving(this PanelState a_state)
+	{
+		return a_state == PanelState.Opening || a_state == PanelState.Closing;
+	}
+}
+
 /// <summary>
 /// Order follows one move, from sliding in to game over.
 /// </summary>
@@ -37,6 +45,7 @@ public enum PlayState
     RunningAI,
     ShowingChatBubble,
     AnimatingHighlights,
+    WaitingForTutorial,
     EndOfMove,
     GameOver,
     GameOverShown

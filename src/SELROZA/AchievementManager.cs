@@ -47,11 +47,12 @@ namespace SELROZA {
 
 		    // Initialise our list of statistics for each board layout
 		    boardStatsList = new List<AchievementBoardStat>();
-			// Creates one stat entry per board from VikingModel.vikingList, so GetBoardStat only
-			// finds names present in that list.
+			// Creates one stat entry per name in VikingModel.vikingList, so GetBoardStat only
+			// finds names present in that list; the tutorial's Ulfrik shares the rank-7 one.
 			foreach (VikingModel viking in VikingModel.vikingList ) {
 				string boardName = viking.identity.name;
-				boardStatsList.Add(new AchievementBoardStat(boardName));
+				if ( GetBoardStat(boardName) == null )
+					boardStatsList.Add(new AchievementBoardStat(boardName));
 			}
 
 		    Debug.Log("AchievementManager : READY");

@@ -1,5 +1,5 @@
-// Stand-in for the game engine (UnityEngine): vectors, quaternions, colours, rays and the engine's
-// math helpers.
+// Stand-in for the game engine (UnityEngine): vectors, quaternions, colours, rects, bounds, rays
+// and the engine's math helpers.
 using System;
 using System.Globalization;
 
@@ -346,6 +346,65 @@ namespace UnityEngine
 			y = a_y;
 			width = a_width;
 			height = a_height;
+		}
+
+		public void Set(float a_x, float a_y, float a_width, float a_height)
+		{
+			x = a_x;
+			y = a_y;
+			width = a_width;
+			height = a_height;
+		}
+	}
+
+	public struct Vector4
+	{
+		public float x;
+		public float y;
+		public float z;
+		public float w;
+
+		public Vector4(float a_x, float a_y, float a_z, float a_w)
+		{
+			x = a_x;
+			y = a_y;
+			z = a_z;
+			w = a_w;
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+		}
+	}
+
+	public struct Bounds
+	{
+		public Vector3 center;
+		public Vector3 extents;
+
+		public Bounds(Vector3 a_center, Vector3 a_size)
+		{
+			center = a_center;
+			extents = a_size / 2f;
+		}
+
+		public Vector3 size { get { return extents * 2f; } }
+		public Vector3 min { get { return center - extents; } }
+		public Vector3 max { get { return center + extents; } }
+
+		public void Encapsulate(Vector3 a_point)
+		{
+			Vector3 lo = min, hi = max;
+			lo = new Vector3(Mathf.Min(lo.x, a_point.x), Mathf.Min(lo.y, a_point.y), Mathf.Min(lo.z, a_point.z));
+			hi = new Vector3(Mathf.Max(hi.x, a_point.x), Mathf.Max(hi.y, a_point.y), Mathf.Max(hi.z, a_point.z));
+			center = (lo + hi) / 2f;
+			extents = (hi - lo) / 2f;
+		}
+
+		public override string ToString()
+		{
+			return "Center: " + center + ", Extents: " + extents;
 		}
 	}
 

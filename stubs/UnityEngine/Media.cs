@@ -115,6 +115,7 @@ namespace UnityEngine
 		public Shader shader;
 		public Color color = Color.white;
 		public Texture mainTexture;
+		internal readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
 		public Material(Shader a_shader)
 		{
@@ -126,6 +127,16 @@ namespace UnityEngine
 			shader = a_source.shader;
 			color = a_source.color;
 			mainTexture = a_source.mainTexture;
+		}
+
+		public void SetFloat(string a_name, float a_value)
+		{
+			properties[a_name] = a_value;
+		}
+
+		public void SetTexture(string a_name, Texture a_value)
+		{
+			properties[a_name] = a_value;
 		}
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for the game engine (UnityEngine): WWW, which reads file:// addresses and fails every
 // other request (there is no network here), and AndroidJavaClass / AndroidJavaObject, which call
-// the Java-class stand-ins registered under their class names.
+// the Java-class stand-ins registered under their class names (AndroidJNI has no VM to attach to).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -180,6 +180,17 @@ namespace UnityEngine
 
 		public void Dispose()
 		{
+		}
+	}
+
+	/// <summary>
+	/// There is no Java VM here: the Java-class stand-ins are plain objects that any thread may call.
+	/// </summary>
+	public static class AndroidJNI
+	{
+		public static int AttachCurrentThread()
+		{
+			return 0;
 		}
 	}
 

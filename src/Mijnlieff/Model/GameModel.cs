@@ -206,7 +206,7 @@ namespace Mijnlieff.Model
 			aiThread.Name = "AI Thread";
 			aiThread.Start();
 
-			// Busy-waits until the worker leaves NotStarted, so callers never see a thread that
+			// Busy-waits until the worker leaves None, so callers never see a thread that
 			// has not begun yet.
 			while (ai.AiState == WorkingState.None)
 			{

@@ -1149,7 +1149,7 @@ namespace Mijnlieff.Model.AI
 									move.calculatedvalue += move.learnedvalue;
 									move.calculatedvalue += move.playBookValue;
 								}
-								move.calculatedvalue += random.Next (0, (int)playerPersonality [currentPlayer].aiHeuristicRandom * _coefficientRandomWeight);
+								move.calculatedvalue += random.Next (0, (int)(playerPersonality [currentPlayer].aiHeuristicRandom * _coefficientRandomWeight));
 
 								if (playerPersonality [currentPlayer].aiPlayStrength < 0)
 								{
