@@ -19,7 +19,6 @@ namespace UnityEngine
 		internal int resumeFrame;
 		internal float resumeTime;
 		internal object waitingOn;
-		internal string methodName;
 	}
 
 	public class YieldInstruction
@@ -36,10 +35,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_done;
@@ -54,8 +49,6 @@ namespace UnityEngine
 		{
 			get { return m_progress; }
 		}
-
-		public bool allowSceneActivation = true;
 	}
 
 	/// <summary>
@@ -524,8 +517,6 @@ namespace UnityEngine
 			Coroutine coroutine = new Coroutine();
 			coroutine.owner = a_owner;
 			coroutine.stack.Push(a_routine);
-			string typeName = a_routine.GetType().Name;
-			coroutine.methodName = typeName.StartsWith("<") ? typeName.Substring(1, typeName.IndexOf('>') - 1) : typeName;
 			a_owner.coroutines.Add(coroutine);
 			Step(coroutine);
 			return coroutine;

@@ -17,26 +17,13 @@ namespace UnityEngine
 		DeferredLighting
 	}
 
-	public enum CameraClearFlags
-	{
-		Skybox,
-		SolidColor,
-		Depth,
-		Nothing
-	}
-
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public int cullingMask = -1;
 		public float depth;
 		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
-		public Color backgroundColor = Color.black;
-		public CameraClearFlags clearFlags;
 
 		public static Camera main
 		{
@@ -52,16 +39,6 @@ namespace UnityEngine
 		public float aspect
 		{
 			get { return (float)Screen.width / Screen.height; }
-		}
-
-		public int pixelWidth
-		{
-			get { return Screen.width; }
-		}
-
-		public int pixelHeight
-		{
-			get { return Screen.height; }
 		}
 
 		public Ray ScreenPointToRay(Vector3 a_point)
@@ -144,12 +121,6 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material material;
-		public Material sharedMaterial;
-		public Material[] materials = new Material[0];
-	}
-
-	public class MeshRenderer : Renderer
-	{
 	}
 
 	public class Texture : Object
@@ -158,29 +129,16 @@ namespace UnityEngine
 		public int height;
 	}
 
-	public enum TextureFormat
-	{
-		ARGB32,
-		RGB24,
-		RGBA32
-	}
-
 	public class Texture2D : Texture
 	{
-		internal byte[] data;
-
 		public Texture2D(int a_width, int a_height)
 		{
 			width = a_width;
 			height = a_height;
 		}
 
-		public Texture2D(int a_width, int a_height, TextureFormat a_format, bool a_mipmap) : this(a_width, a_height)
-		{
-		}
-
 		/// <summary>
-		/// Takes a PNG's size from its header; the picture itself is only kept.
+		/// Takes a PNG's size from its header; the picture is not drawn.
 		/// </summary>
 		public bool LoadImage(byte[] a_data)
 		{
@@ -191,17 +149,7 @@ namespace UnityEngine
 			}
 			width = (a_data[16] << 24) | (a_data[17] << 16) | (a_data[18] << 8) | a_data[19];
 			height = (a_data[20] << 24) | (a_data[21] << 16) | (a_data[22] << 8) | a_data[23];
-			data = a_data;
 			return true;
-		}
-
-		public byte[] EncodeToPNG()
-		{
-			return data;
-		}
-
-		public void Apply()
-		{
 		}
 	}
 
@@ -229,73 +177,35 @@ namespace UnityEngine
 	{
 	}
 
+	/// <summary>
+	/// There is no sound device: its sounds play to no one.
+	/// </summary>
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
-		public float volume = 1f;
 		public float pitch = 1f;
-		public bool loop;
-		public bool mute;
-		internal int playCount;
-
-		public bool isPlaying
-		{
-			get { return false; }
-		}
 
 		public void Play()
 		{
-			playCount++;
-		}
-
-		public void Stop()
-		{
-		}
-
-		public void PlayOneShot(AudioClip a_clip)
-		{
-			playCount++;
 		}
 
 		public void PlayOneShot(AudioClip a_clip, float a_volume)
 		{
-			playCount++;
 		}
-	}
-
-	public enum LightType
-	{
-		Spot,
-		Directional,
-		Point
 	}
 
 	public class Light : Behaviour
 	{
 		public float intensity = 1f;
 		public Color color = Color.white;
-		public LightType type = LightType.Directional;
-		public float range = 10f;
-		public float spotAngle = 30f;
 	}
 
+	/// <summary>
+	/// Nothing is drawn: its particles are seen by no one.
+	/// </summary>
 	public class ParticleSystem : Component
 	{
-		internal bool playing;
-
-		public bool isPlaying
-		{
-			get { return playing; }
-		}
-
 		public void Play()
 		{
-			playing = true;
-		}
-
-		public void Stop()
-		{
-			playing = false;
 		}
 	}
 

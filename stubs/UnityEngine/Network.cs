@@ -78,11 +78,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void LoadImageIntoTexture(Texture2D a_texture)
-		{
-			a_texture.LoadImage(m_bytes);
-		}
-
 		public static string EscapeURL(string a_text)
 		{
 			return Uri.EscapeDataString(a_text);
@@ -147,16 +142,6 @@ namespace UnityEngine
 			return (T)a_value;
 		}
 
-		public void Call(string a_name, params object[] a_args)
-		{
-			Invoke(a_name, a_args);
-		}
-
-		public T Call<T>(string a_name, params object[] a_args)
-		{
-			return Wrap<T>(Invoke(a_name, a_args));
-		}
-
 		public void CallStatic(string a_name, params object[] a_args)
 		{
 			Invoke(a_name, a_args);
@@ -171,11 +156,6 @@ namespace UnityEngine
 		{
 			object value = target.GetType().GetProperty(a_name)?.GetValue(target) ?? target.GetType().GetField(a_name)?.GetValue(target);
 			return Wrap<T>(value);
-		}
-
-		public T Get<T>(string a_name)
-		{
-			return GetStatic<T>(a_name);
 		}
 
 		public void Dispose()

@@ -13,18 +13,11 @@ namespace UnityEngine
 	{
 		string m_name = string.Empty;
 		internal bool destroyed;
-		static int s_nextID = 1;
-		readonly int m_instanceID = s_nextID++;
 
 		public virtual string name
 		{
 			get { return m_name; }
 			set { m_name = value; }
-		}
-
-		public int GetInstanceID()
-		{
-			return m_instanceID;
 		}
 
 		static bool IsNull(Object a_obj)
@@ -106,11 +99,6 @@ namespace UnityEngine
 			return Engine.Instantiate(a_original, a_position, a_rotation);
 		}
 
-		public static T Instantiate<T>(T a_original) where T : Object
-		{
-			return (T)Engine.Instantiate(a_original, null, null);
-		}
-
 		public static Object FindObjectOfType(Type a_type)
 		{
 			foreach (GameObject go in Engine.AllSceneObjects())
@@ -123,11 +111,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static T FindObjectOfType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T));
-		}
 	}
 
 	public enum SendMessageOptions
@@ -138,32 +121,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed class RequireComponent : Attribute
-	{
-		public RequireComponent(Type a_type)
-		{
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class AddComponentMenu : Attribute
-	{
-		public AddComponentMenu(string a_menu)
-		{
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class ExecuteInEditMode : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute
 	{
 	}
 
@@ -281,16 +238,6 @@ namespace UnityEngine
 		public T[] GetComponents<T>()
 		{
 			return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			return GetComponentsInChildren<T>(false).FirstOrDefault();
-		}
-
-		public T[] GetComponentsInChildren<T>()
-		{
-			return GetComponentsInChildren<T>(false);
 		}
 
 		public T[] GetComponentsInChildren<T>(bool a_includeInactive)
@@ -443,11 +390,6 @@ namespace UnityEngine
 			return m_gameObject.GetComponents<T>();
 		}
 
-		public T GetComponentInChildren<T>()
-		{
-			return m_gameObject.GetComponentInChildren<T>();
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return m_gameObject.GetComponentsInChildren<T>(false);
@@ -535,8 +477,6 @@ namespace UnityEngine
 		internal bool started;
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-		public bool useGUILayout = true;
-
 		public static void print(object a_message)
 		{
 			Debug.Log(a_message);
@@ -557,30 +497,6 @@ namespace UnityEngine
 			var method = Messaging.Find(GetType(), a_methodName, a_value == null ? 0 : 1);
 			object[] args = method.GetParameters().Length == 0 ? null : new object[] { a_value };
 			return StartCoroutine((IEnumerator)method.Invoke(this, args));
-		}
-
-		public void StopCoroutine(string a_methodName)
-		{
-			foreach (Coroutine routine in coroutines.ToArray())
-			{
-				if (routine.methodName == a_methodName)
-				{
-					Engine.StopCoroutine(routine);
-				}
-			}
-		}
-
-		public void StopCoroutine(Coroutine a_routine)
-		{
-			Engine.StopCoroutine(a_routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine routine in coroutines.ToArray())
-			{
-				Engine.StopCoroutine(routine);
-			}
 		}
 	}
 }

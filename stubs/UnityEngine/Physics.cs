@@ -9,14 +9,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
-		public PhysicMaterial material;
-		public PhysicMaterial sharedMaterial;
-
-		public Rigidbody attachedRigidbody
-		{
-			get { return GetComponent<Rigidbody>(); }
-		}
 	}
 
 	public class BoxCollider : Collider
@@ -88,32 +80,14 @@ namespace UnityEngine
 		}
 	}
 
-	public class MeshCollider : Collider
-	{
-	}
-
 	public sealed class PhysicMaterial : Object
 	{
-		public float bounciness;
-		public float dynamicFriction;
-		public float staticFriction;
-	}
-
-	public enum ForceMode
-	{
-		Force,
-		Acceleration,
-		Impulse,
-		VelocityChange
 	}
 
 	public class Rigidbody : Component
 	{
 		public bool isKinematic;
-		public bool useGravity = true;
-		public float mass = 1f;
 		public Vector3 velocity = Vector3.zero;
-		public Vector3 angularVelocity = Vector3.zero;
 		internal bool sleeping;
 
 		public void MovePosition(Vector3 a_position)
@@ -125,39 +99,12 @@ namespace UnityEngine
 		{
 			sleeping = false;
 		}
-
-		public void Sleep()
-		{
-			sleeping = true;
-		}
-
-		public bool IsSleeping()
-		{
-			return sleeping;
-		}
-
-		public void AddForce(Vector3 a_force, ForceMode a_mode)
-		{
-			velocity += (a_mode == ForceMode.Impulse || a_mode == ForceMode.Force) ? a_force / mass : a_force;
-			sleeping = false;
-		}
 	}
 
 	public class Collision
 	{
 		public Vector3 relativeVelocity;
 		public Collider collider;
-		public Rigidbody rigidbody;
-
-		public GameObject gameObject
-		{
-			get { return collider.gameObject; }
-		}
-
-		public Transform transform
-		{
-			get { return collider.transform; }
-		}
 	}
 
 	public struct RaycastHit
@@ -169,11 +116,6 @@ namespace UnityEngine
 		public Transform transform
 		{
 			get { return collider.transform; }
-		}
-
-		public Rigidbody rigidbody
-		{
-			get { return collider.attachedRigidbody; }
 		}
 	}
 
@@ -196,7 +138,7 @@ namespace UnityEngine
 			bool found = false;
 			foreach (BoxCollider box in ActiveBoxes())
 			{
-				if ((a_layerMask & (1 << box.gameObject.layer)) == 0 || box.isTrigger)
+				if ((a_layerMask & (1 << box.gameObject.layer)) == 0)
 				{
 					continue;
 				}
@@ -212,16 +154,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		public static bool Raycast(Ray a_ray, out RaycastHit a_hit, float a_distance)
-		{
-			return Raycast(a_ray, out a_hit, a_distance, ~0);
-		}
-
-		public static bool Raycast(Ray a_ray, out RaycastHit a_hit)
-		{
-			return Raycast(a_ray, out a_hit, Mathf.Infinity, ~0);
-		}
-
 		/// <summary>
 		/// One fixed step: each awake, non-kinematic body falls; crossing the top of another
 		/// collider beneath it, it lands there and stops.
@@ -235,12 +167,9 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				boxes = boxes ?? ActiveBoxes().Where(b => !b.isTrigger).ToList();
+				boxes = boxes ?? ActiveBoxes().ToList();
 				BoxCollider own = body.GetComponent<BoxCollider>();
-				if (body.useGravity)
-				{
-					body.velocity += gravity * a_deltaTime;
-				}
+				body.velocity += gravity * a_deltaTime;
 				Vector3 move = body.velocity * a_deltaTime;
 				if (own == null)
 				{
@@ -276,8 +205,8 @@ namespace UnityEngine
 				Vector3 impact = -body.velocity;
 				body.velocity = Vector3.zero;
 				body.sleeping = true;
-				Collision hitBody = new Collision { relativeVelocity = impact, collider = support, rigidbody = support.attachedRigidbody };
-				Collision hitSupport = new Collision { relativeVelocity = impact, collider = own, rigidbody = body };
+				Collision hitBody = new Collision { relativeVelocity = impact, collider = support };
+				Collision hitSupport = new Collision { relativeVelocity = impact, collider = own };
 				body.gameObject.SendMessage("OnCollisionEnter", hitBody, SendMessageOptions.DontRequireReceiver);
 				support.gameObject.SendMessage("OnCollisionEnter", hitSupport, SendMessageOptions.DontRequireReceiver);
 			}

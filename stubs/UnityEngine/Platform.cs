@@ -13,29 +13,22 @@ namespace UnityEngine
 	{
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
-		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeScale = 1f;
-		public static float fixedDeltaTime = Engine.fixedDeltaTime;
 
 		/// <summary>
 		/// The engine caps one frame's time at a third of a second.
 		/// </summary>
 		internal static void Advance(float a_seconds)
 		{
-			unscaledDeltaTime = Mathf.Min(a_seconds, 0.3333333f);
-			deltaTime = unscaledDeltaTime * timeScale;
+			deltaTime = Mathf.Min(a_seconds, 0.3333333f);
 			time += deltaTime;
-			realtimeSinceStartup += a_seconds;
 			frameCount++;
 		}
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+			time = deltaTime = 0f;
 			frameCount = 0;
-			timeScale = 1f;
 		}
 	}
 
@@ -81,18 +74,7 @@ namespace UnityEngine
 	public enum KeyCode
 	{
 		None,
-		Escape,
-		Return,
-		Space
-	}
-
-	public enum TouchPhase
-	{
-		Began,
-		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		Escape
 	}
 
 	public enum DeviceOrientation
@@ -161,14 +143,6 @@ namespace UnityEngine
 		public static bool autorotateToLandscapeRight = true;
 		public static bool autorotateToPortrait = true;
 		public static bool autorotateToPortraitUpsideDown = true;
-		public static int sleepTimeout;
-	}
-
-	public enum RuntimePlatform
-	{
-		Android,
-		IPhonePlayer,
-		LinuxPlayer
 	}
 
 	public enum SystemLanguage
@@ -189,21 +163,6 @@ namespace UnityEngine
 
 		public static int targetFrameRate = -1;
 		public static string loadedLevelName { get; internal set; }
-
-		public static RuntimePlatform platform
-		{
-			get { return RuntimePlatform.Android; }
-		}
-
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static string persistentDataPath
-		{
-			get { return Folder("files"); }
-		}
 
 		public static string temporaryCachePath
 		{
@@ -336,11 +295,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static float GetFloat(string a_key)
-		{
-			return GetFloat(a_key, 0f);
-		}
-
 		public static float GetFloat(string a_key, float a_default)
 		{
 			lock (Values)
@@ -365,35 +319,11 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetFloat(string a_key, float a_value)
-		{
-			lock (Values)
-			{
-				Values[a_key] = a_value;
-			}
-		}
-
-		public static bool HasKey(string a_key)
-		{
-			lock (Values)
-			{
-				return Values.ContainsKey(a_key);
-			}
-		}
-
 		public static void DeleteKey(string a_key)
 		{
 			lock (Values)
 			{
 				Values.Remove(a_key);
-			}
-		}
-
-		public static void DeleteAll()
-		{
-			lock (Values)
-			{
-				Values.Clear();
 			}
 		}
 
@@ -441,11 +371,6 @@ namespace UnityEngine
 		{
 			get { return -1; }
 		}
-
-		public static string deviceUniqueIdentifier
-		{
-			get { return Environment.MachineName; }
-		}
 	}
 
 	public static class QualitySettings
@@ -456,11 +381,6 @@ namespace UnityEngine
 		public static void SetQualityLevel(int a_index)
 		{
 			s_level = a_index;
-		}
-
-		public static int GetQualityLevel()
-		{
-			return s_level;
 		}
 	}
 

@@ -123,11 +123,6 @@ namespace UnityEngine
 			return t;
 		}
 
-		public Transform FindChild(string a_path)
-		{
-			return Find(a_path);
-		}
-
 		public Vector3 lossyScale
 		{
 			get { return (m_parent == null) ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); }
@@ -149,12 +144,6 @@ namespace UnityEngine
 		{
 			get { return rotation.eulerAngles; }
 			set { rotation = Quaternion.Euler(value); }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
 		}
 
 		public Vector3 forward
@@ -184,38 +173,9 @@ namespace UnityEngine
 			return new Vector3(Divide(p.x, scale.x), Divide(p.y, scale.y), Divide(p.z, scale.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 a_direction)
-		{
-			return rotation * a_direction;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 a_direction)
-		{
-			return Quaternion.Inverse(rotation) * a_direction;
-		}
-
-		public void Translate(Vector3 a_translation)
-		{
-			position += rotation * a_translation;
-		}
-
 		public void Rotate(Vector3 a_eulerAngles)
 		{
 			localRotation = localRotation * Quaternion.Euler(a_eulerAngles);
-		}
-
-		public void LookAt(Vector3 a_target)
-		{
-			Vector3 direction = a_target - position;
-			if (direction.sqrMagnitude > 0f)
-			{
-				rotation = Quaternion.LookRotation(direction, Vector3.up);
-			}
-		}
-
-		public void LookAt(Transform a_target)
-		{
-			LookAt(a_target.position);
 		}
 	}
 }
