@@ -125,6 +125,8 @@ namespace Host
 		static TrayBehaviour TrayPrefab(string a_name)
 		{
 			TrayBehaviour tray = new GameObject(a_name).AddComponent<TrayBehaviour>();
+			// The set's art, blank, under its name.
+			Make(tray.transform, a_name);
 			tray.lightStack = Make(tray.transform, "Light Stack").transform;
 			tray.darkStack = Make(tray.transform, "Dark Stack").transform;
 			tray.cursor = Make<CursorBehaviour>(tray.transform, "Cursor");
@@ -311,7 +313,6 @@ namespace Host
 			panel.layoutCheckboxPrefab = s_layoutCheckbox;
 			panel.okButton = Button(panel.transform, "Play Button", panel.gameObject, "OnPlayPressed", "Challenge_Play", 100f, -150f);
 			panel.cancelButton = Button(panel.transform, "Cancel Button", panel.gameObject, "OnCancelPressed", "Alert_Cancel", -100f, -150f);
-			panel.gameObject.SetActive(false);
 			return panel.gameObject;
 		}
 
