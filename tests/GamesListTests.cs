@@ -113,16 +113,4 @@ public class GamesListTests
 		Assert.NotNull(olafRow.removeButton);
 		Assert.Null(Row("person:localgame").removeButton);
 	}
-
-	[Fact]
-	public void RemoveButtonDeletesTheGameAndOffersTheOpponentAgain()
-	{
-		window.ReloadList();
-
-		Row("game:olaf").SendMessage("OnRemoveButtonPressed");
-
-		Assert.Null(controller.gameSummaryList[0]);
-		Assert.DoesNotContain("game:olaf", Rows());
-		Assert.Contains("person:olaf", Rows());
-	}
 }

@@ -260,22 +260,12 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessage(string a_methodName)
-		{
-			SendMessage(a_methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string a_methodName, object a_value)
-		{
-			SendMessage(a_methodName, a_value, SendMessageOptions.RequireReceiver);
-		}
-
 		public void SendMessage(string a_methodName, SendMessageOptions a_options)
 		{
 			SendMessage(a_methodName, null, a_options);
 		}
 
-		public void SendMessage(string a_methodName, object a_value, SendMessageOptions a_options)
+		public void SendMessage(string a_methodName, object a_value = null, SendMessageOptions a_options = SendMessageOptions.RequireReceiver)
 		{
 			if (!Messaging.Send(this, a_methodName, a_value) && a_options == SendMessageOptions.RequireReceiver)
 			{
@@ -283,22 +273,12 @@ namespace UnityEngine
 			}
 		}
 
-		public void BroadcastMessage(string a_methodName)
-		{
-			BroadcastMessage(a_methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string a_methodName, object a_value)
-		{
-			BroadcastMessage(a_methodName, a_value, SendMessageOptions.RequireReceiver);
-		}
-
 		public void BroadcastMessage(string a_methodName, SendMessageOptions a_options)
 		{
 			BroadcastMessage(a_methodName, null, a_options);
 		}
 
-		public void BroadcastMessage(string a_methodName, object a_value, SendMessageOptions a_options)
+		public void BroadcastMessage(string a_methodName, object a_value = null, SendMessageOptions a_options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = false;
 			foreach (GameObject go in Engine.SelfAndDescendants(this).ToArray())
@@ -400,17 +380,7 @@ namespace UnityEngine
 			return m_gameObject.GetComponentsInChildren<T>(a_includeInactive);
 		}
 
-		public void SendMessage(string a_methodName)
-		{
-			m_gameObject.SendMessage(a_methodName);
-		}
-
-		public void SendMessage(string a_methodName, object a_value)
-		{
-			m_gameObject.SendMessage(a_methodName, a_value);
-		}
-
-		public void SendMessage(string a_methodName, object a_value, SendMessageOptions a_options)
+		public void SendMessage(string a_methodName, object a_value = null, SendMessageOptions a_options = SendMessageOptions.RequireReceiver)
 		{
 			m_gameObject.SendMessage(a_methodName, a_value, a_options);
 		}
@@ -420,17 +390,7 @@ namespace UnityEngine
 			m_gameObject.SendMessage(a_methodName, a_options);
 		}
 
-		public void BroadcastMessage(string a_methodName)
-		{
-			m_gameObject.BroadcastMessage(a_methodName);
-		}
-
-		public void BroadcastMessage(string a_methodName, object a_value)
-		{
-			m_gameObject.BroadcastMessage(a_methodName, a_value);
-		}
-
-		public void BroadcastMessage(string a_methodName, object a_value, SendMessageOptions a_options)
+		public void BroadcastMessage(string a_methodName, object a_value = null, SendMessageOptions a_options = SendMessageOptions.RequireReceiver)
 		{
 			m_gameObject.BroadcastMessage(a_methodName, a_value, a_options);
 		}
