@@ -25,6 +25,3 @@ void awAdManagerSetAdBannerVisible(int show)
 	printf("Advert banner: %s\n", visible ? "shown" : "hidden");
 	fflush(stdout);
 }
-
-/* What the banner shows now, for the start's tests. */
-int awAdManagerStandIn_BannerVisible(void) { return visible; }
