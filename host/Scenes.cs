@@ -1,7 +1,6 @@
 // The start's scene builders: the objects that the two scenes hold, and the prefabs that their
 // fields and Resources.Load name - only what the code looks up or dereferences. There is no art:
 // sprites, labels and textures are blank widgets.
-using System;
 using Mijnlieff.Model;
 using UnityEngine;
 
@@ -48,10 +47,16 @@ namespace Host
 			return panel;
 		}
 
-		/// <summary>
-		/// A button with its "Background" and "Label", whose click sends a_function to a_target.
-		/// </summary>
 		static UIButton Button(Transform a_parent, string a_name, GameObject a_target, string a_function, string a_key = null, float a_x = 0f, float a_y = 0f)
+		{
+			return Button<UIButton>(a_parent, a_name, a_target, a_function, a_key, a_x, a_y);
+		}
+
+		/// <summary>
+		/// A button with its "Background" and "Label" (the text of a_key in the game's language),
+		/// whose click sends a_function to a_target.
+		/// </summary>
+		static T Button<T>(Transform a_parent, string a_name, GameObject a_target, string a_function, string a_key = null, float a_x = 0f, float a_y = 0f) where T : UIButton
 		{
 			GameObject go = Make(a_parent, a_name, a_x, a_y);
 			go.AddComponent<BoxCollider>();
@@ -62,17 +67,14 @@ namespace Host
 			UILabel label = Label(go.transform, "Label");
 			if (a_key != null)
 			{
-				label.text = Localization.Localize(a_key);
+				Localize(label, a_key);
 			}
-			return go.AddComponent<UIButton>();
+			return go.AddComponent<T>();
 		}
 
-		static GameObject Prefab(string a_name, params Type[] a_components)
+		static void Localize(UILabel a_label, string a_key)
 		{
-			using (Engine.BuildAssets())
-			{
-				return new GameObject(a_name, a_components);
-			}
+			a_label.gameObject.AddComponent<UILocalize>().key = a_key;
 		}
 
 		#endregion
@@ -201,19 +203,12 @@ namespace Host
 			return tween;
 		}
 
-		static void Localize(UILabel a_label, string a_key)
-		{
-			a_label.gameObject.AddComponent<UILocalize>().key = a_key;
-		}
-
 		/// <summary>
-		/// A button prefab whose click its owner aims at a handler, its label from a_key.
+		/// A button prefab whose click its owner aims at a handler.
 		/// </summary>
 		static GameObject ButtonPrefab(string a_name, string a_function, string a_key)
 		{
-			GameObject go = Button(null, a_name, null, a_function).gameObject;
-			Localize(go.transform.Find("Label").GetComponent<UILabel>(), a_key);
-			return go;
+			return Button(null, a_name, null, a_function, a_key).gameObject;
 		}
 
 		static void BuildPrefabs()
@@ -239,9 +234,8 @@ namespace Host
 				s_invite.transform.Find("Name (centred)").gameObject.SetActive(false);
 				Label(s_invite.transform, "Status", 0f, -20f);
 				s_unlockSlots = ButtonPrefab("Unlock Slots", "OnUnlockSlotsButtonPressed", "GamesList_UnlockSlots");
-				s_networkError = ButtonPrefab("Network Error", "OnNetworkErrorButtonPressed", null);
+				s_networkError = ButtonPrefab("Network Error", "OnNetworkErrorButtonPressed", "GamesList_NetworkError");
 				s_networkError.transform.Find("Label").name = "Name";
-				s_networkError.transform.Find("Name").GetComponent<UILocalize>().key = "GamesList_NetworkError";
 				s_gameEntry = GameEntryPrefab();
 				s_layoutCheckbox = LayoutCheckboxPrefab();
 				s_rematchPanel = RematchPanelPrefab();
@@ -433,15 +427,13 @@ namespace Host
 			dismiss.menuWindow = game.menuWindowBehaviour;
 			dismiss.gamesWindow = game.gamesWindowBehaviour;
 			game.gamesWindowBehaviour.outsideButton = dismiss;
-			Button(uiCamera.transform, "Menu Dismiss Button", dismiss.gameObject, "OnButtonPressed");
-			UnityEngine.Object.DestroyImmediate(dismiss.transform.Find("Menu Dismiss Button")?.gameObject);
 			dismiss.gameObject.AddComponent<BoxCollider>();
 			UIButtonMessage dismissMessage = dismiss.gameObject.AddComponent<UIButtonMessage>();
 			dismissMessage.functionName = "OnButtonPressed";
 
 			UIPanel skipPanel = Panel(uiCamera.transform, "Skip Panel", false);
 			skipPanel.transform.localPosition = new Vector3(560f, 300f, 0f);
-			game.skipButton = Button(skipPanel.transform, "Skip Button", game.gameObject, "OnSkipButtonPressed", "Tutorial_Skip").gameObject.AddComponent<UIImageButton>();
+			game.skipButton = Button<UIImageButton>(skipPanel.transform, "Skip Button", game.gameObject, "OnSkipButtonPressed", "Tutorial_Skip");
 
 			BuildNotificationPanel(game, uiCamera.transform);
 			BuildAlertPanel(game, centre);
@@ -479,9 +471,7 @@ namespace Host
 			Tween<TweenPosition>(games.titlePanel.gameObject);
 			Make<NetworkSpinnerBehaviour>(games.titlePanel.transform, "Mini Spinner");
 			Make<NetworkSpinnerBehaviour>(games.titlePanel.transform, "Maxi Spinner");
-			UIButton people = Button(games.titlePanel.transform, "People Button", games.gameObject, "OnPeopleButtonPressed", null, 560f, -300f);
-			games.peopleButton = people.gameObject.AddComponent<UIImageButton>();
-			UnityEngine.Object.DestroyImmediate(people);
+			UIImageButton people = games.peopleButton = Button<UIImageButton>(games.titlePanel.transform, "People Button", games.gameObject, "OnPeopleButtonPressed", null, 560f, -300f);
 			Make<UITexture>(people.transform, "Profile").gameObject.AddComponent<ProfileTextureBehaviour>();
 			people.transform.Find("Profile").gameObject.SetActive(false);
 			games.miniNetworkErrorSprite = Make<UISprite>(people.transform, "Network Error");
@@ -513,9 +503,7 @@ namespace Host
 		{
 			MenuWindowBehaviour menu = a_game.menuWindowBehaviour = Make<MenuWindowBehaviour>(a_parent, "Menu Window");
 			menu.gameController = a_game;
-			UIButton button = Button(menu.transform, "Menu Button", menu.gameObject, "OnMenuButtonPressed", null, -560f, -300f);
-			menu.menuButton = button.gameObject.AddComponent<UIImageButton>();
-			UnityEngine.Object.DestroyImmediate(button);
+			menu.menuButton = Button<UIImageButton>(menu.transform, "Menu Button", menu.gameObject, "OnMenuButtonPressed", null, -560f, -300f);
 			menu.menuNotificationBadge = Make(menu.menuButton.transform, "Badge");
 			Label(menu.menuNotificationBadge.transform, "Label");
 			Make<UISprite>(menu.menuNotificationBadge.transform, "Sprite");
