@@ -178,7 +178,7 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Another object's path, a number or a word.
+		/// A number or a word.
 		/// </summary>
 		static object Argument(string a_word)
 		{
@@ -190,23 +190,31 @@ namespace Host
 			{
 				return f;
 			}
-			return Scene.TryFind(a_word) ?? (object)a_word;
+			return a_word;
 		}
 
 		/// <summary>
-		/// A button wired to that handler is clicked, as NGUI does: the object receives OnClick and
-		/// its UIButtonMessage sends the handler on. Otherwise the object receives the message.
+		/// Only what a finger can do, on an object that takes touches (one with a collider): a
+		/// button wired to that handler is clicked, as NGUI does - the object receives OnClick and
+		/// its UIButtonMessage sends the handler on - or the object receives NGUI's touch event
+		/// OnPress, OnDrag or OnClick. Anything else is refused.
 		/// </summary>
 		static void Send(GameObject a_target, string a_method, object a_argument)
 		{
-			if (a_target.GetComponents<UIButtonMessage>().Any(b => b.functionName == a_method))
+			bool wired = a_target.GetComponents<UIButtonMessage>().Any(b => b.functionName == a_method);
+			Collider collider = a_target.GetComponent<Collider>();
+			if (collider == null || !(wired || a_method == "OnPress" || a_method == "OnDrag" || a_method == "OnClick"))
 			{
-				Collider collider = a_target.GetComponent<Collider>();
-				if (collider != null && !collider.enabled)
-				{
-					Debug.Log("! " + a_target.name + " can't be pressed now");
-					return;
-				}
+				Debug.Log("! " + a_target.name + " takes no " + a_method + " from a touch");
+				return;
+			}
+			if (!collider.enabled)
+			{
+				Debug.Log("! " + a_target.name + " can't be pressed now");
+				return;
+			}
+			if (wired || a_method == "OnClick")
+			{
 				a_target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 			}
 			else if (a_method == "OnDrag")
@@ -216,10 +224,7 @@ namespace Host
 			}
 			else
 			{
-				if (a_method == "OnPress")
-				{
-					UICamera.currentTouch = new UICamera.MouseOrTouch();
-				}
+				UICamera.currentTouch = new UICamera.MouseOrTouch();
 				a_target.SendMessage(a_method, a_argument, SendMessageOptions.RequireReceiver);
 			}
 		}

@@ -44,12 +44,17 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Every open panel, and every label that shows text.
+		/// Every camera that is on, every open panel, and every label that shows text.
 		/// </summary>
 		public static void Print()
 		{
 			foreach (GameObject go in Engine.AllSceneObjects().Where(go => go.activeInHierarchy))
 			{
+				Camera camera = go.GetComponent<Camera>();
+				if (camera != null && camera.enabled)
+				{
+					Debug.Log("camera " + PathOf(go.transform));
+				}
 				UIPanel panel = go.GetComponent<UIPanel>();
 				if (panel != null && panel.alpha > 0.01f)
 				{

@@ -218,7 +218,8 @@ namespace Host
 				s_statusRematch = ButtonPrefab("Rematch Button", "OnRematchButtonPressed", "GameOverButton_Rematch");
 				s_statusAccept = ButtonPrefab("Accept Rematch Button", "OnRematchAcceptButtonPressed", "GameOverButton_AcceptRematch");
 				s_statusRemove = ButtonPrefab("Remove Button", "OnRemoveMatchButtonPressed", "GameOverButton_Remove");
-				s_statusChallenge = ButtonPrefab("Challenge Viking Button", "OnChallengeButtonPressed", "GameOverButton_ChallengeViking");
+				// No UILocalize: StatusPanelBehaviour writes this label with the next viking's name.
+				s_statusChallenge = ButtonPrefab("Challenge Viking Button", "OnChallengeButtonPressed", null);
 				s_statusNudge = ButtonPrefab("Nudge Button", "OnNudgeButtonPressed", "GameOverButton_Nudge");
 				s_title = new GameObject("Title");
 				Label(s_title.transform, "Title");
@@ -420,6 +421,17 @@ namespace Host
 				Make<UITexture>(icon.transform, "Profile").gameObject.AddComponent<ProfileTextureBehaviour>();
 				Tween<TweenAlpha>(Make<UISprite>(icon.transform, "Arrow").gameObject);
 			}
+
+			// The strip under the advert banner: a camera of its own under a UIRoot, which its
+			// script turns on exactly while adverts are on.
+			UIRoot advertRoot = Make<UIRoot>(null, "Advert UI Root");
+			Camera advertCamera = Make<Camera>(advertRoot.transform, "Camera");
+			advertCamera.orthographic = true;
+			advertCamera.enabled = false;
+			AdvertCameraBehaviour advert = advertCamera.gameObject.AddComponent<AdvertCameraBehaviour>();
+			advert.background = Make<UITexture>(advertCamera.transform, "Background");
+			advert.text = Make<UITexture>(advertCamera.transform, "Text");
+			advert.blackBackground = new Texture2D(1, 1);
 
 			BuildGamesWindow(game, uiCamera.transform);
 			BuildMenuWindow(game, uiCamera.transform);

@@ -63,6 +63,7 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 		// 0–2 form the top row and 3–5 the second. The equality test fires only once, so 5 layouts
 		// give rows of 2 and 3.
 		var rows = TrayLayout.standardLayoutArray.Length / 2;
+		var selected = false;
 		foreach (var board in preferredBoard) {
 			var boardGO = (GameObject)Instantiate(prefabLayoutCheckbox.gameObject, Vector3.zero, Quaternion.identity);
 			
@@ -84,8 +85,10 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 
 			var cb = boardGO.GetComponent<UIToggle> ();
 			cb.group = 1;
-			// Group 1 makes the toggles mutually exclusive, and the first board starts selected.
-			cb.value = count == 0;
+			// Group 1 makes the toggles mutually exclusive, and the first board that can be played
+			// starts selected.
+			cb.value = cb.enabled && !selected;
+			selected |= cb.value;
 
 			x += maxBoardWidth;
 			count++;
@@ -187,8 +190,10 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 	}
 
 	private void OnGoToStorePressed (AlertPanelBehaviour a_alertPanel) {
-		SlideOut ();
-		gameController.menuWindowBehaviour.SlideInStoreSubMenu(false);
+		if (a_alertPanel.buttonPressed == 0) {
+			SlideOut ();
+			gameController.menuWindowBehaviour.SlideInStoreSubMenu(false);
+		}
 	}
 
 	//

@@ -264,4 +264,17 @@ public class ModelTests
 		}
 		Assert.NotEqual(record, read);
 	}
+
+	[Fact]
+	public void TheKeptNetworkLayerIsLaidOverTheConfigKeyByKeyAtLoad()
+	{
+		Application.dataFolder = Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid());
+		File.WriteAllText(Path.Combine(ZalvaRa.GetDocumentsPath(), "exoset.json"), "{\"Rate\": {\"winsBeforeRate\": 1}}");
+		Exoset.SetBaseTextAsset(Resources.Load("Exoset/base") as TextAsset);
+		Exoset.SetOverlayTextAsset(Resources.Load("Exoset/overlay-android") as TextAsset);
+		Exoset.Load();
+		Dictionary<string, object> rate = Exoset.GetBranchAsDictionary("Rate");
+		Assert.Equal(1L, rate["winsBeforeRate"]);
+		Assert.Equal(5L, rate["winsBeforeNextReminder"]);
+	}
 }

@@ -101,6 +101,8 @@ public class StartTests
 				Assert.Contains("Scores Panel/Score 0: 4", ended);
 				Assert.Contains("Status Label: You win!", ended);
 				Assert.Contains("Text: You beat Olaf!", ended);
+				// The code writes the next viking's name into the button, and nothing localizes it over.
+				Assert.Contains("Challenge Viking Button/Label: Challenge Helga", ended);
 				Assert.Contains("Text: I am Helga. Come and play!", ended);
 				Assert.Contains("Viking Intro Panel/Name: Helga", ended);
 				Assert.Contains("\"r\":2", Pref(data, "localPlayer"));
@@ -232,6 +234,39 @@ public class StartTests
 	}
 
 	[Fact]
+	public void ABeatenVikingWithoutTheBoardsPurchaseIsPlayedOnTheirOwnBoardAndNoKeepsTheStoreClosed()
+	{
+		string leina = "'vi':'leina','t':'AI','n':'Leina','i':'leina','p':null,'r':8";
+		using (Device device = new Device(Folder("{'playerRank':9,'statisticsModel':" + Quote("[{'i':{" + leina + "},'s':'40'}]") + "}")))
+		{
+			string shown = device.Run("wait 1.5", "send (person:leina) OnEntryButtonPressed", "wait 1.5",
+				"send \"Viking Intro Panel/Layouts/Layout Checkbox(Clone)\" OnDisabledBoardPressed", "wait 0.5", "screen", "send \"Alert Panel/Right Button\" OnRightButtonPressed", "wait 1", "screen");
+			Assert.Contains("Alert Panel/Content: Go to the store to unlock every board?", shown);
+			Assert.DoesNotContain("Store Panel", shown.Substring(shown.LastIndexOf("> screen")));
+			// Leina's own board, the second, is the one that can be played.
+			shown = device.Run("send \"Viking Intro Panel/Play Button\" OnPlayPressed", "wait 1.5", "screen");
+			Assert.Contains("cb: Layout Checkbox(Clone) (UIToggle); value=False; enabled=False\ncb: Layout Checkbox(Clone) (UIToggle); value=True; enabled=True", shown);
+			Assert.Contains("Status Label: Your turn", shown);
+			device.Quit();
+		}
+	}
+
+	[Fact]
+	public void SendDoesOnlyWhatATouchDoesAndTheAdvertStripIsOnWhileTheBannerIs()
+	{
+		using (Device device = new Device(Folder("{'playerRank':1}")))
+		{
+			string shown = device.Run("wait 1.5", "send GameController OnFacebookRequestSent f1,f2,f3,f4,f5", "send \"Status Label\" OnClick", "wait 0.5", "screen");
+			Assert.Contains("! GameController takes no OnFacebookRequestSent from a touch", shown);
+			Assert.Contains("! Status Label takes no OnClick from a touch", shown);
+			Assert.DoesNotContain("ProductPurchased", shown);
+			Assert.Contains("Advert banner: shown", shown);
+			Assert.Contains("camera Advert UI Root/Camera", shown);
+			device.Quit();
+		}
+	}
+
+	[Fact]
 	public void TheRatePromptComesAfterTheConfiguredWinsAndAsksLaterOrNever()
 	{
 		// Each choice on its own device, one win before the prompt is due; the devices run at once.
@@ -251,11 +286,11 @@ public class StartTests
 	}
 
 	[Fact]
-	public void TheNetworkConfigLayerOnceFetchedReplacesTheBaseValues()
+	public void TheNetworkConfigLayerOnceFetchedIsLaidOverTheBaseAndKept()
 	{
 		string data = Saved(1, "'winsUntilRate':1,", Game(c_me, c_olaf));
 		string layer = Path.Combine(data, "network.json");
-		File.WriteAllText(layer, "{\"Rate\": {\"URL\": \"http://network.example/rate\", \"EAN\": \"\", \"winsBeforeRate\": 3, \"winsBeforeNextReminder\": 5}}");
+		File.WriteAllText(layer, "{\"Rate\": {\"URL\": \"http://network.example/rate\"}}");
 		using (Device device = new Device(data, a_exoset: new Uri(layer).AbsoluteUri))
 		{
 			string shown = device.Run("wait 1.5");
@@ -263,6 +298,8 @@ public class StartTests
 			string played = Play(device, Piles(device, "Light"), shown) + device.Run("send \"Rate Now Button\" OnRateNowButtonPressed", "wait 0.6");
 			Assert.Contains("OpenURL: http://network.example/rate", played);
 			device.Quit();
+			// Kept for the next start's config.
+			Assert.Equal(File.ReadAllText(layer), File.ReadAllText(Path.Combine(data, "cache", "exoset.json")));
 		}
 	}
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using MiniJSON;
 
@@ -7,7 +8,8 @@ namespace SELROZA
 {
 /// <summary>
 /// The game's layered JSON config: the base with the platform overlay laid over it, and later the
-/// network layer, fetched once a run from the address in the "Exoset" branch.
+/// network layer, fetched once a run from the address in the "Exoset" branch and kept in the
+/// documents folder, where the next run's Load lays it over again.
 /// </summary>
 public static class Exoset
 {
@@ -37,16 +39,33 @@ public static class Exoset
 		root = (Dictionary<string, object>)Json.Deserialize(baseTextAsset.text);
 		if (overlayTextAsset != null)
 		{
-			LayOver((Dictionary<string, object>)Json.Deserialize(overlayTextAsset.text));
+			LayOver(root, (Dictionary<string, object>)Json.Deserialize(overlayTextAsset.text));
+		}
+		if (File.Exists(StoredLayerPath()))
+		{
+			LayOver(root, (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(StoredLayerPath())));
 		}
 	}
 
-	// Each branch of the layer replaces the same-named branch whole.
-	private static void LayOver(Dictionary<string, object> a_layer)
+	private static string StoredLayerPath()
 	{
-		foreach (KeyValuePair<string, object> branch in a_layer)
+		return Path.Combine(ZalvaRa.GetDocumentsPath(), "exoset.json");
+	}
+
+	// The layer's objects merge into the same-named objects key by key; other values replace.
+	private static void LayOver(Dictionary<string, object> a_branch, Dictionary<string, object> a_layer)
+	{
+		foreach (KeyValuePair<string, object> pair in a_layer)
 		{
-			root[branch.Key] = branch.Value;
+			object value;
+			if (pair.Value is Dictionary<string, object> && a_branch.TryGetValue(pair.Key, out value) && value is Dictionary<string, object>)
+			{
+				LayOver((Dictionary<string, object>)value, (Dictionary<string, object>)pair.Value);
+			}
+			else
+			{
+				a_branch[pair.Key] = pair.Value;
+			}
 		}
 	}
 
@@ -97,7 +116,9 @@ public static class Exoset
 		if (pendingNetworkParameters == null)
 		{
 			ZalvaRa.LogWarning("Exoset: network parameters from " + a_url + " are not a JSON object");
+			yield break;
 		}
+		File.WriteAllText(StoredLayerPath(), www.text);
 	}
 
 	public static bool HasPendingNetworkParameters()
@@ -107,7 +128,7 @@ public static class Exoset
 
 	public static void EnableNetworkParameters()
 	{
-		LayOver(pendingNetworkParameters);
+		LayOver(root, pendingNetworkParameters);
 		pendingNetworkParameters = null;
 	}
 }
