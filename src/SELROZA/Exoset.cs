@@ -41,9 +41,10 @@ public static class Exoset
 		{
 			LayOver(root, (Dictionary<string, object>)Json.Deserialize(overlayTextAsset.text));
 		}
-		if (File.Exists(StoredLayerPath()))
+		string storedLayerPath = StoredLayerPath();
+		if (File.Exists(storedLayerPath))
 		{
-			LayOver(root, (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(StoredLayerPath())));
+			LayOver(root, (Dictionary<string, object>)Json.Deserialize(File.ReadAllText(storedLayerPath)));
 		}
 	}
 
