@@ -196,7 +196,7 @@ public class ModelTests
 		Assert.Equal(("me-pseudo", 5, "fb1", "file:///me.png", PlayerType.Local), (gc.localPlayer.pseudo, gc.localPlayer.rank, gc.localPlayer.facebookID, gc.localPlayer.avatarURL, gc.localPlayer.type));
 
 		Identity friend = new Identity("Friend", null, "player", "friend-pseudo", PlayerType.Remote, 3);
-		gc.gameSummaryList = new List<GameSummary> { new GameSummary(ulfrik, GameState.YouWon, DateTime.UtcNow), null, new GameSummary(friend, GameState.YourTurn, DateTime.UtcNow, "match-1") };
+		gc.gameSummaryList = new List<GameSummary> { new GameSummary(ulfrik, GameState.YouWon, DateTime.UtcNow), null, new GameSummary(friend, GameState.YourTurn, DateTime.UtcNow, "match-1"), new GameSummary(null, GameState.NotPlaying, DateTime.UtcNow) };
 		gc.currentGameIndex = 2;
 		DataStorage.SaveSummaries();
 		gc.gameSummaryList = null;
@@ -206,6 +206,7 @@ public class ModelTests
 		Assert.True(gc.gameSummaryList[0].Equals(new GameSummary(ulfrik, GameState.YouWon, DateTime.UtcNow)));
 		Assert.Equal("match-1", gc.gameSummaryList[2].matchID);
 		Assert.True(gc.gameSummaryList[2].isOutOfDate);
+		Assert.Null(gc.gameSummaryList[3].opponent);
 
 		gc.statisticsModel = new StatisticsModel();
 		game.scoreList = new[] { 5, 3 };

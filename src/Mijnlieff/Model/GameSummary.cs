@@ -151,9 +151,9 @@ namespace Mijnlieff.Model
                 this.hasReceivedChat = true;
             }
 
-            // Throws if no "opponent" was stored, since opponent is then null; remote games are
-            // flagged stale until refreshed.
-            this.isOutOfDate = (this.opponent.type == PlayerType.Remote);
+            // Remote games are flagged stale until refreshed; a summary stored without an opponent
+            // is not.
+            this.isOutOfDate = (this.opponent != null) && (this.opponent.type == PlayerType.Remote);
             return true;
         }
 
@@ -172,9 +172,9 @@ namespace Mijnlieff.Model
 
         public TimeSpan TimeSinceUpdate()
         {
-            // lastUpdate is set from UtcNow by default but compared with local Now here, so the
-            // span is off by the UTC offset for such values.
-            return DateTime.Now.Subtract(this.lastUpdate);
+            // lastUpdate may be UTC (UtcNow) or local (read back from storage), so it is taken as
+            // local time before comparing with local Now.
+            return DateTime.Now.Subtract(this.lastUpdate.ToLocalTime());
         }
 
         public TimeSpan TimeSinceNudge()
@@ -226,7 +226,7 @@ namespace Mijnlieff.Model
             {
                 if ((a == null) || (b == null))
                 {
-                    return a == null ? 1 : -1;
+                    return (a == b) ? 0 : ((a == null) ? 1 : -1);
                 }
 
                 // Bubble anything that's my move to the top
@@ -255,12 +255,12 @@ namespace Mijnlieff.Model
 
                 if ((a.opponent == null) || (b.opponent == null))
                 {
-                    return a.opponent == null ? 1 : -1;
+                    return (a.opponent == b.opponent) ? 0 : ((a.opponent == null) ? 1 : -1);
                 }
 
                 if ((a.opponent.name == null) || (b.opponent.name == null))
                 {
-                    return a.opponent.name == null ? 1 : -1;
+                    return (a.opponent.name == b.opponent.name) ? 0 : ((a.opponent.name == null) ? 1 : -1);
                 }
                 return a.opponent.name.CompareTo(b.opponent.name);
             }

@@ -278,6 +278,7 @@ namespace Mijnlieff.Model
             {
                 Debug.Log ("webPush returned: '" + webPush.text + "'");
                 storedGame.m_savedToServer = true;
+                hasChanged = true;
             }
             else
             {
@@ -296,18 +297,20 @@ namespace Mijnlieff.Model
             // Keys are numbered from 1 in order of unsent games; the single-game push uses index
             // 0.
             int gameCount = 0;
+            List<StoredGame> sentGames = new List<StoredGame> ();
             foreach (StoredGame storedGame in a_StoredGames)
             {
                 if (storedGame.m_savedToServer==false)
                 {
                     gameCount++;
+                    sentGames.Add (storedGame);
                     string storedGameSerialized = MiniJSON.Json.Serialize (storedGame.Serialize());
                     form.AddField ("storedgame["+gameCount+"]", storedGameSerialized);
                 }
             }
 
-            // Games added while the request is in flight are also marked sent afterwards although
-            // they were not in the form, since the marking loop rescans the whole list.
+            // Only the games put in the form are marked sent afterwards; games added while the
+            // request is in flight wait for the next push.
             if (gameCount>0)
             {
                 WWW webPush = new WWW ("http://gameserver.example/mijnlieff/storegame.php", form);
@@ -316,7 +319,7 @@ namespace Mijnlieff.Model
                 if (webPush.error == null)
                 {
                     Debug.Log ("webPush returned: '" + webPush.text + "'");
-                    foreach (StoredGame storedGame in a_StoredGames)
+                    foreach (StoredGame storedGame in sentGames)
                     {
                         if (storedGame.m_savedToServer==false)
                         {

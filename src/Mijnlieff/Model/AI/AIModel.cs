@@ -1070,8 +1070,8 @@ namespace Mijnlieff.Model.AI
 					{
 						if (aiInstruction == WorkingInstruction.ReturnBestNow)
 						{
-							playerAIDepth[0] = 0;
 							playerAIDepth[1] = 0;
+							playerAIDepth[2] = 0;
 
 							finishedEverything = true;
 						}
@@ -1102,7 +1102,7 @@ namespace Mijnlieff.Model.AI
 									thisprogress = Math.Floor(thisprogress * 9.9m);
 									barbar = barbar + thisprogress.ToString();
 
-									totalProgress = totalProgress + (aiPool[i].progressfraction / movelistcount);
+									totalProgress = totalProgress + aiPool[i].progressfraction;
 								}
 							}
 						}
@@ -1372,7 +1372,7 @@ namespace Mijnlieff.Model.AI
 						}
 					}
 
-					greed = (int)(multiplierDepth * _coefficientWeightLine * playerPersonality[pCurrentPlayer].aiGreedCoefficient);
+					greed = (int)(lineonyourmove * multiplierDepth * _coefficientWeightLine * playerPersonality[pCurrentPlayer].aiGreedCoefficient);
 					clusterliness += greed;
 				}
 			}
@@ -1442,7 +1442,7 @@ namespace Mijnlieff.Model.AI
                 {
                     // Only the top level reports progress, as the fraction of root replies
                     // finished.
-                    progress = (childIndex + 1.0m) / totalCount;
+                    progress = (decimal)childIndex / totalCount;
                 }
             }
 
@@ -1601,7 +1601,7 @@ namespace Mijnlieff.Model.AI
 					r -= (int)(_coefficientDraw * playerPersonality[pThisPlayer].aiPlayStrength);
 				}
 			}
-			else if (state.statePieceCount[currentPlayer - 1, 0] > 0 && state.statePieceCount[currentPlayer - 1, 1] > 0 && state.statePieceCount[currentPlayer - 1, 2] > 0 && state.statePieceCount[currentPlayer - 1, 3] > 0)
+			else if (state.statePieceCount[pThisPlayer - 1, 0] > 0 && state.statePieceCount[pThisPlayer - 1, 1] > 0 && state.statePieceCount[pThisPlayer - 1, 2] > 0 && state.statePieceCount[pThisPlayer - 1, 3] > 0)
 			{
 				r += (int)(playerPersonality[pThisPlayer].aiPlayStrength * _coefficientAllTypesInHand);
 			}
