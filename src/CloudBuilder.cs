@@ -1557,7 +1557,7 @@ public abstract class CloudBuilder : MonoBehaviour {
 					// The created object outlives scene loads, just as Start does for a client
 					// placed by hand, so the cached reference stays valid.
 					DontDestroyOnLoad(go);
-			   		mInstance = go.AddComponent<CloudBuilder>(); 
+			   		mInstance = go.AddComponent<CloudClientBehaviour>(); 
 			   }
       		} 	
     		return mInstance;

@@ -707,7 +707,7 @@ public class CloudClientBehaviour : CloudBuilder
 	public void LogIn(bool a_loginFacebook, bool a_loginGameCenter, bool a_firstTime = false)
 	{
 		userRequestedFacebookLogin = a_loginFacebook;
-		userRequestedGameCenterLogin = false;
+		userRequestedGameCenterLogin = a_loginGameCenter;
 		
 		PushRequest(new SetupRequest(this, a_firstTime));
 		if (gameController.localPlayer.pseudo != null && System.Text.RegularExpressions.Regex.IsMatch(gameController.localPlayer.pseudo, @"^g\d+$"))
@@ -818,7 +818,7 @@ public class CloudClientBehaviour : CloudBuilder
 			
 			// Ensure we have valid languages
 			string appLanguage = Localization.instance.currentISOLanguage;
-			string dbLanguage = (string)playerInfosDict["lang"] ?? string.Empty;
+			string dbLanguage = playerInfosDict.ContainsKey("lang") ? ((string)playerInfosDict["lang"] ?? string.Empty) : string.Empty;
 			if (dbLanguage != appLanguage)
 			{
 				Dictionary<string, string> langDict = new Dictionary<string, string>()
@@ -1156,7 +1156,7 @@ public class CloudClientBehaviour : CloudBuilder
 						friendSet.Add(newFriend);
 						haveAddedNewFriends = true;
 						
-						int result = CloudBuilder_Tribe_ChangeRelationshipStatus(pseudo, "1");
+						PushRequest(new ChangeRelationshipStatusRequest(this, false, pseudo, 1));
 					}
 					else
 					{

@@ -267,7 +267,7 @@ public class DataStorage
         }
 
         // If we're tracking this match, prepare to Resign or Destroy it
-        if (gameController.gameSummaryList[a_index].matchID != null)
+        if (gameController.gameSummaryList[a_index] != null && gameController.gameSummaryList[a_index].matchID != null)
         {
             // The model is read from disk, not taken from gameController, because the game being
             // deleted may not be the one loaded.

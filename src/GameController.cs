@@ -1158,7 +1158,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		
 		// Splice out the game from the middle of the list, or set to null if at tail
 		
-		if(destroyInCloud || gameSummaryList[index].matchID == null)
+		if(destroyInCloud || gameSummaryList[index] == null || gameSummaryList[index].matchID == null)
 		{
 			if(index == gameSummaryList.Count - 1)
 			{
@@ -3568,7 +3568,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			}
 			else
 			{
-				nudgeDate = gameSummaryList[currentGameIndex].lastUpdate + TimeSpan.FromMinutes(firstNudgeDelayMinutes);
+				nudgeDate = gameSummaryList[currentGameIndex].lastUpdate.ToLocalTime() + TimeSpan.FromMinutes(firstNudgeDelayMinutes);
 			}
 			Debug.Log("Can nudge opponent at " + nudgeDate);
 		}

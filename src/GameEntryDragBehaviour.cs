@@ -52,8 +52,8 @@ public class GameEntryDragBehaviour : MonoBehaviour {
 			// Re-enable scroll view and button
 			NGUITools.FindInParents<UIScrollView>(gameObject).enabled = true;
 
-			// Wait briefly before enabling button so that slide animation in Update to complete
-			if (gameEntry.transform.localPosition.x >= 16f) {
+			// Wait briefly before enabling a button that the slide disabled, so that the slide animation in Update can complete
+			if (!gameEntry.GetComponent<UIButtonMessage>().enabled) {
 				StartCoroutine(WaitThenEnable());
 			}
 		}
@@ -89,7 +89,7 @@ public class GameEntryDragBehaviour : MonoBehaviour {
 		
 		// Past 20 the drag is treated as a slide and scrolling stops. Scrolling is re-enabled on
 		// release.
-		if (transform.localPosition.x > 20) {
+		if (gameEntry.transform.localPosition.x > 20) {
 			// Disable scroll view and control input to this button
 			NGUITools.FindInParents<UIScrollView>(gameObject).enabled = false;
 			gameEntry.GetComponent<UIButtonMessage>().enabled = false;

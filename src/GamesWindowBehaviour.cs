@@ -880,9 +880,8 @@ public class GamesWindowBehaviour : MonoBehaviour {
 			cloudClient.ClearRequestList();
 		}
 
-		// Only a null pseudo counts as logged out here. GetGamesList uses IsNullOrEmpty for the
-		// same decision.
-		if (gameController.localPlayer.pseudo != null) {
+		// A null or empty pseudo counts as logged out, as in GetGamesList.
+		if (!string.IsNullOrEmpty(gameController.localPlayer.pseudo)) {
 
 			cloudClient.LogOutFromFacebook();
 			ReloadList();

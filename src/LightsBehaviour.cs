@@ -14,7 +14,7 @@ public class LightsBehaviour : MonoBehaviour
 	public Light 			pointLight;
 	public Light 			directionalLight;
 	
-	private LightingLevel 	level;
+	private LightingLevel? 	level;
 	
 	private void Start()
 	{
@@ -82,9 +82,10 @@ public class LightsBehaviour : MonoBehaviour
 	{
 		Color c = new Color( a_brightness, a_brightness, a_brightness, 1f );
 		
-		// A zero duration sets the colour at once without stopping any running brightness tween.
+		// A zero duration stops any running brightness tween and sets the colour at once.
 		if( a_seconds == 0f )
 		{
+			iTween.StopByName("brightness");
 			directionalLight.color = c;
 		}
 		else if( directionalLight.light.color != c )

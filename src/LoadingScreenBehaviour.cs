@@ -141,8 +141,9 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 			tipLabel.bitmapFont.WrapText(tip, out wrappedTipText);
 			baseLineCount = wrappedTipText.Split(new char[] { '\n' }).Length;
 			
-			// Reduce by progressively smaller amounts until we get a change line count, then restore the last width
-			for (int i = tipLabel.width; i >= (tipLabel.width * 2 / 3); i -= (tipLabel.width / 12))
+			// Reduce by progressively smaller amounts, down to two thirds of the starting width, keeping the last width that gives the same line count
+			int startWidth = tipLabel.width;
+			for (int i = tipLabel.width; i >= (startWidth * 2 / 3); i -= (tipLabel.width / 12))
 			{
 				NGUIText.current.lineWidth = (int)(i / tipLabel.bitmapFont.pixelSize);
 				NGUIText.current.lineHeight = 999;
@@ -218,9 +219,8 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 		string playerPrefsTipState = PlayerPrefs.GetString("tips");
 		for (int i = 0; i < tipState.Length; i++)
 		{
-			// Starts from which tips are localized; saved state can only replace x with y, n or N,
-			// not the reverse, so a tip marked x can still be picked if saved state says
-			// otherwise.
+			// Starts from which tips are localized; saved state never replaces x, so a tip with
+			// no text is never picked.
 			tipState[i] = Localization.Exists("Loading_Tips_" + i) ? 'N' : 'x';
 		}
 
@@ -230,6 +230,10 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 		{
 			for (int i = 0; i < (playerPrefsTipState.Length < tipState.Length ? playerPrefsTipState.Length : tipState.Length); i++)
 			{
+				if (tipState[i] == 'x')
+				{
+					continue;
+				}
 				if (playerPrefsTipState[i] == 'y')
 				{
 					tipState[i] = 'y';

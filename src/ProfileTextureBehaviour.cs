@@ -89,7 +89,7 @@ public class ProfileTextureBehaviour : MonoBehaviour {
         int h = this.textureComponent.mainTexture.height;
         if( w <= h) {
             lNbImages = 0;
-            this.textureComponent.uvRect.Set(0,0,1,1);
+            this.textureComponent.uvRect = new Rect(0,0,1,1);
             return;
         } else {
             lNbImages = (int)Mathf.Floor((float)(w/h));
@@ -99,8 +99,8 @@ public class ProfileTextureBehaviour : MonoBehaviour {
             }
         }
 
-        float pixelsPerSprite = (float)w / (float)h;
-        this.textureComponent.uvRect.Set(index * pixelsPerSprite,0,pixelsPerSprite,1);
+        float pixelsPerSprite = (float)h / (float)w;
+        this.textureComponent.uvRect = new Rect(index * pixelsPerSprite,0,pixelsPerSprite,1);
         
     }
 

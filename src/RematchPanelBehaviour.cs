@@ -208,6 +208,11 @@ public class RematchPanelBehaviour : AlertPanelBaseBehaviour {
 	{
 		selectedLayout = a_object.GetComponent<LayoutCheckboxBehaviour>().layout;
 		
+		if(CameraBehaviour.instance.IsPortrait())
+		{
+			selectedLayout = selectedLayout.GetPortraitLayout();
+		}
+		
 		NewGame();
 		
 		Close();
@@ -246,8 +251,8 @@ public class RematchPanelBehaviour : AlertPanelBaseBehaviour {
 		
 		Debug.Log(localPosition);
 		
-		bool isTouchingMenu = (Mathf.Abs(localPosition.x) < backgroundSprite.transform.localScale.x / 2.0f) &&
-			(Mathf.Abs(localPosition.y) < backgroundSprite.transform.localScale.y / 2.0f);
+		bool isTouchingMenu = (Mathf.Abs(localPosition.x) < backgroundSprite.width / 2.0f) &&
+			(Mathf.Abs(localPosition.y) < backgroundSprite.height / 2.0f);
 
 		// A tap outside the background closes and destroys the panel without starting a game.
 		if(!isTouchingMenu)

@@ -71,6 +71,7 @@ public class ScoresPanelBehaviour : MonoBehaviour {
 				tweenScale.eventReceiver = gameObject;
 				tweenScale.callWhenFinished = "OnScoreExpandFinished";
 				
+				scoresEffects[i].gameObject.SetActive(true);
 				scoresEffects[i].Play();
 			}
 		}

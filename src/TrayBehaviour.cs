@@ -434,7 +434,7 @@ public class TrayBehaviour : MonoBehaviour
 
 	public GridCoordinate GetCoordinateAtPosition(Vector3 a_pos) {
 		// untransform coords if neccesary:
-		a_pos = transform.localRotation * a_pos;
+		a_pos = Quaternion.Inverse(transform.localRotation) * a_pos;
 		if (a_pos.x<gridOrigin.x || a_pos.z>gridOrigin.z ||
 			a_pos.x>=gridOrigin.x+gameController.gameModel.grid.Columns ||
 			a_pos.z<=gridOrigin.z-gameController.gameModel.grid.Rows)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 using Xunit.Abstractions;
@@ -236,6 +237,11 @@ public class OnlineTests : IClassFixture<TwoFriends>
 			Assert.True(ListShows(shown, "(findfriends)", "Find friends"));
 			Assert.False(ListShows(shown, "(person:bob)", "bob"));
 
+			// A profile that holds no language signs in all the same.
+			string user = Path.Combine(folders.cloud, "users", "alice.json");
+			JsonObject profile = JsonNode.Parse(File.ReadAllText(user)).AsObject();
+			Assert.True(profile.Remove("lang"));
+			File.WriteAllText(user, profile.ToJsonString());
 			shown = alice.Run("send (findfriends) OnFacebookButtonPressed", "wait 0.5", "screen", "send \"Log In Button\" OnLogInPressed") + Await(alice, signedIn) + alice.Run("wait 0.5", "screen");
 			Assert.Contains("label UI Root (2D)/Camera/Centre Anchor/Find Friends Panel/Text: Log in to play your friends.", shown);
 			Assert.Contains("Setup done in SampleCloudBuilder: success", shown);

@@ -183,6 +183,28 @@ public class PanelTests
 		}
 	}
 
+	[Fact]
+	public void RematchPanelStaysForATapOnItsBackgroundAndClosesForOneOutside()
+	{
+		RematchPanelBehaviour panel = null;
+		Scene(() =>
+		{
+			new GameObject("GameController");
+			panel = Make<UIPanel>("Rematch Panel").gameObject.AddComponent<RematchPanelBehaviour>();
+			panel.backgroundSprite = Make<UISprite>("Background", panel.transform);
+		});
+		panel.backgroundSprite.width = 400;
+		panel.backgroundSprite.height = 300;
+		panel.state = PanelState.Open;
+
+		UICamera.lastHit.point = panel.transform.TransformPoint(new Vector3(150f, -100f, 0f));
+		panel.SendMessage("OnClick");
+		Assert.Equal(PanelState.Open, panel.state);
+		UICamera.lastHit.point = panel.transform.TransformPoint(new Vector3(250f, 0f, 0f));
+		panel.SendMessage("OnClick");
+		Assert.Equal(PanelState.Closing, panel.state);
+	}
+
 	static AlertPanelBehaviour BuildAlertPanel()
 	{
 		AlertPanelBehaviour alert = Make<UIPanel>("Alert Panel").gameObject.AddComponent<AlertPanelBehaviour>();

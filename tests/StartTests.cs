@@ -175,6 +175,15 @@ public class StartTests
 			string opened = device.Run("send (game:olaf) OnEntryButtonPressed", "wait 2", "screen");
 			Assert.Contains("Model loaded", opened);
 			Assert.Contains("Scores Panel/Score 0: 2", opened);
+			// A row slid open closes when another is slid; a row slid back and let go takes a tap again.
+			string slid = device.Run("send \"People Button\" OnPeopleButtonPressed", "wait 1", "where \"(game:localgame)/Drag\"",
+				"send \"(game:localgame)/Drag\" OnPress true", "send \"(game:localgame)/Drag\" OnDrag 120", "send \"(game:localgame)/Drag\" OnPress false", "wait 0.5", "where \"(game:localgame)/Drag\"",
+				"send \"(game:olaf)/Drag\" OnPress true", "send \"(game:olaf)/Drag\" OnDrag 120", "where \"(game:localgame)/Drag\"",
+				"send \"(game:olaf)/Drag\" OnDrag -115", "send \"(game:olaf)/Drag\" OnPress false", "wait 0.5", "send (game:olaf) OnEntryButtonPressed", "wait 1", "screen");
+			string[] rows = Points(slid);
+			Assert.NotEqual(rows[0], rows[1]);
+			Assert.Equal(rows[0], rows[2]);
+			Assert.DoesNotContain("Games Window/Slider/Games List", slid.Substring(slid.LastIndexOf("> screen")));
 			string removed = device.Run("send \"People Button\" OnPeopleButtonPressed", "wait 1", "send \"(game:olaf)/Remove Button\" OnRemoveButtonPressed",
 				"send \"(game:olaf)/Drag\" OnPress true", "send \"(game:olaf)/Drag\" OnDrag 120", "send \"(game:olaf)/Drag\" OnPress false", "wait 0.5",
 				"send \"(game:olaf)/Remove Button\" OnRemoveButtonPressed", "wait 1", "screen");
@@ -183,6 +192,15 @@ public class StartTests
 			Assert.DoesNotContain("(game:olaf)", removed.Substring(removed.LastIndexOf("> screen")));
 			Assert.Null(Pref(device.data, "gameModel_0"));
 			device.Quit();
+		}
+		// The game on screen is an empty slot of the saved list: the slot is dropped.
+		using (Device device = new Device(Folder("{'playerRank':1,'currentGameIndex':0,'gameSummaryList':" + Quote("[null]") + "}")))
+		{
+			string shown = device.Run("wait 1.5", "screen");
+			Assert.DoesNotContain("Exception", shown);
+			Assert.Contains("(person:olaf) /Name: Olaf", shown);
+			device.Quit();
+			Assert.Equal("[]", Pref(device.data, "gameSummaryList"));
 		}
 	}
 

@@ -219,7 +219,7 @@ public class ZalvaRa
 		{
 			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
+				using AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
 				//Get the version, put it in a string
 				string aString = cls_ZalvaRa.CallStatic<string>("getApplicationVersion");
 				return aString;
