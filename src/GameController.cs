@@ -356,7 +356,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 				// playState on (for example StartMove picks the next state). oldState becomes the
 				// captured value, not the new one. So a state set inside OnNewState differs from
 				// oldState and gets its own OnNewState call on the next frame.
-				PlayState tmp = playState;
+				PlayState capturedState = playState;
 				if(oldState != playState)
 				{
 					// If the tutorial refuses the new state, oldState is left alone. The same
@@ -364,13 +364,13 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 					if(tutorialHelper == null || tutorialHelper.IsNewStateAllowed(playState))
 					{
 						OnNewState(playState, oldState);
-						oldState = tmp;
+						oldState = capturedState;
 					}
 				}
 				
 				// UpdateState gets the captured state, so this frame's update belongs to the state
 				// whose entry just ran, even if entry already changed playState.
-				UpdateState(tmp);
+				UpdateState(capturedState);
 			}
 		}
 		
@@ -582,11 +582,11 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		if(listChanged)
 		{
 			int newlen = invitedFacebookFriendsList.Count;
-			Dictionary<string, object> o = SELROZA.Exoset.GetBranchAsDictionary("FacebookRequests");
+			Dictionary<string, object> requestsBranch = SELROZA.Exoset.GetBranchAsDictionary("FacebookRequests");
 			// Numbers parsed from Exoset JSON arrive as long, so they must be unboxed as long
 			// before narrowing to int. A direct (int) cast of the boxed value would throw.
-			int toUnlockBackgrounds = (int)(long)o["ToUnlockBackgrounds"];
-			int toUnlockTileSets = (int)(long)o["ToUnlockTileSets"];
+			int toUnlockBackgrounds = (int)(long)requestsBranch["ToUnlockBackgrounds"];
+			int toUnlockTileSets = (int)(long)requestsBranch["ToUnlockTileSets"];
 			
 			AppStore.Product backgroundsProduct = appStore.GetProduct("backgrounds");
 			AppStore.Product tilesetsProduct = appStore.GetProduct("themes");
@@ -1128,9 +1128,9 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 
 	public void DestroyOldGames(GameSummary summary)
 	{
-		List<GameSummary> gameSummaryIgnoreIdList = gameSummaryList.FindAll(s => s != null && s.opponent.Equals(summary.opponent) && s.matchID != summary.matchID);
+		List<GameSummary> otherMatchSummaryList = gameSummaryList.FindAll(s => s != null && s.opponent.Equals(summary.opponent) && s.matchID != summary.matchID);
 		
-		foreach(GameSummary otherSummary in gameSummaryIgnoreIdList)
+		foreach(GameSummary otherSummary in otherMatchSummaryList)
 		{
 			DeleteGame(otherSummary, false, true);
 		}
@@ -2706,15 +2706,15 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 				{
 					// Games are grouped by pseudo. Local games have no pseudo and fall back to
 					// icon name, and are grouped only when includeLocal is set.
-					string opponentIndex = summary.opponent.pseudo ?? summary.opponent.iconName;
+					string opponentKey = summary.opponent.pseudo ?? summary.opponent.iconName;
 					
-					if(!inversePseudoMap.ContainsKey(opponentIndex))
+					if(!inversePseudoMap.ContainsKey(opponentKey))
 					{
-						inversePseudoMap[opponentIndex] = new List<int>();
+						inversePseudoMap[opponentKey] = new List<int>();
 					}
 					
 					// NOTE: List will be sorted in insertion order, i.e. NOT by date!
-					inversePseudoMap[opponentIndex].Add(i);
+					inversePseudoMap[opponentKey].Add(i);
 				}
 			}
 		}
@@ -2948,26 +2948,26 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		// The new tray slides in from one side and the old one out the other. In portrait the
 		// movement is along z, in landscape along x. The distance is 7 in portrait and 9 in
 		// landscape, unless a background attachment sets its own.
-		float sdir = (fromRight) ? 1f : -1f;
-		float camdist = (mainCamera.IsPortrait()) ? 7f : 9f;
+		float slideDirection = (fromRight) ? 1f : -1f;
+		float slideDistance = (mainCamera.IsPortrait()) ? 7f : 9f;
 		
 		// If we need a background attachment, make sure we move the entire tray out of the way
 		if(currentBackground != null && currentBackground.trayAttachmentPrefab != null)
 		{
-			camdist = currentBackground.SlideDistance();
+			slideDistance = currentBackground.SlideDistance();
 		}
 		
-		Vector3 strt = (mainCamera.IsPortrait())
-			? new Vector3(0f, 0f, camdist * sdir)
-			: new Vector3(-camdist * sdir, 0f, 0f);
+		Vector3 startPosition = (mainCamera.IsPortrait())
+			? new Vector3(0f, 0f, slideDistance * slideDirection)
+			: new Vector3(-slideDistance * slideDirection, 0f, 0f);
 		
 		Vector3 move = (mainCamera.IsPortrait())
-			? new Vector3(0f, 0f, -camdist * sdir)
-			: new Vector3(camdist * sdir, 0f, 0f);
+			? new Vector3(0f, 0f, -slideDistance * slideDirection)
+			: new Vector3(slideDistance * slideDirection, 0f, 0f);
 		
 		float sec = 1.0f;
 		
-		GameObject trayContainer = (GameObject)Instantiate(trayPrefab.gameObject, strt, Quaternion.identity);
+		GameObject trayContainer = (GameObject)Instantiate(trayPrefab.gameObject, startPosition, Quaternion.identity);
 		trayContainer.name = "Tray " + currentGameIndex;
 		inLocalGame = (gameModel.players[1].type == PlayerType.Local && gameModel.players[0].type == PlayerType.Local);
 		
@@ -2986,7 +2986,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		// If we have a background attachment, add it to the tray (so it follows it off-screen)
 		if(currentBackground != null && currentBackground.trayAttachmentPrefab != null)
 		{
-			GameObject attachment = currentBackground.InstantiateTrayAttachment(strt, gameModel);
+			GameObject attachment = currentBackground.InstantiateTrayAttachment(startPosition, gameModel);
 			attachment.name = "Background";
 			attachment.transform.parent = trayContainer.transform;
 		}
@@ -3051,11 +3051,11 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		string name = "Tray " + index;
 		iTween.StopByName("float");
 		
-		float camdist = (mainCamera.IsPortrait()) ? 7f : 9f;
+		float slideDistance = (mainCamera.IsPortrait()) ? 7f : 9f;
 		
 		if(currentBackground != null && currentBackground.trayAttachmentPrefab != null)
 		{
-			camdist = currentBackground.SlideDistance();
+			slideDistance = currentBackground.SlideDistance();
 		}
 
 		if(oldTray != null)
@@ -3069,10 +3069,10 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		{
 			if(slideToLeft)
 			{
-				float sdir = -1f;
+				float slideDirection = -1f;
 				Vector3 move = (mainCamera.IsPortrait())
-					? new Vector3(0f, 0f, -camdist * sdir)
-					: new Vector3(camdist * sdir, 0f, 0f);
+					? new Vector3(0f, 0f, -slideDistance * slideDirection)
+					: new Vector3(slideDistance * slideDirection, 0f, 0f);
 				float sec = 1.0f;
 				
 				oldTray = tray;
@@ -3250,12 +3250,12 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 
 	private void SaveGameInLearningModel(GameState gameOverState)
 	{
-		// pIsAI says whether the first mover was the AI. The diff is score0 − score1 when it was,
+		// aiMovedFirst says whether the first mover was the AI. The diff is score0 − score1 when it was,
 		// and the reverse otherwise. Example: scores 7 and 4 give 3 if the AI moved first, else
 		// −3.
-		bool pIsAI = gameModel.players[gameModel.turnList[0].playerIndex].type == PlayerType.AI;
+		bool aiMovedFirst = gameModel.players[gameModel.turnList[0].playerIndex].type == PlayerType.AI;
 		int scoreDiff = gameModel.scoreList[0] - gameModel.scoreList[1];
-		scoreDiff = (pIsAI) ? scoreDiff : - scoreDiff;
+		scoreDiff = (aiMovedFirst) ? scoreDiff : - scoreDiff;
 		// The layout is stored by hash code, the same value sent as "traylayout" for random
 		// matches.
 		int layoutCode = gameModel.grid.trayLayout.GetHashCode();
@@ -3264,16 +3264,16 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		
 		learningModel.AddNewCompletedGameStoredGame(this, playerName,
 			          gameModel.Opponent.shortID, gameModel.Opponent.rank,
-			          pIsAI, scoreDiff, layoutCode, gameModel.turnList);
+			          aiMovedFirst, scoreDiff, layoutCode, gameModel.turnList);
 		DataStorage.SaveLearningModel();
 	}
 	
 	private void FadeLoadingGraphics()
 	{
-		GameObject uiRoot = GameObject.Find("Loading Screen UI Root (2D)/Camera/Loading Graphics");
-		if(uiRoot != null)
+		GameObject loadingGraphics = GameObject.Find("Loading Screen UI Root (2D)/Camera/Loading Graphics");
+		if(loadingGraphics != null)
 		{
-			TweenAlpha tween = TweenAlpha.Begin(uiRoot, 1.0f, 0.0f);
+			TweenAlpha tween = TweenAlpha.Begin(loadingGraphics, 1.0f, 0.0f);
 			tween.method = UITweener.Method.EaseIn;
 			tween.eventReceiver = this.gameObject;
 			tween.callWhenFinished = "OnLoadingGraphicsFadeFinished";
@@ -3351,21 +3351,21 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			DataStorage.needToSavePrefs = true;
 		}
 		
-		backgroundList = (List<object>)root["Tile Sets"];
-		backgroundPath = null;
+		List<object> tileSetList = (List<object>)root["Tile Sets"];
+		string tileSetPath = null;
 		
-		for(int i = 0; i < backgroundList.Count; i++)
+		for(int i = 0; i < tileSetList.Count; i++)
 		{
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)backgroundList[i];
-			string backgroundID = dictionary["id"] as string;
+			Dictionary<string, object> dictionary = (Dictionary<string, object>)tileSetList[i];
+			string tileSetID = dictionary["id"] as string;
 			
-			if(i == 0 || backgroundID == currentTileSetName)
+			if(i == 0 || tileSetID == currentTileSetName)
 			{
-				backgroundPath = (string)dictionary["path"];
+				tileSetPath = (string)dictionary["path"];
 			}
 		}
 		
-		LoadTrayPrefab(backgroundPath);
+		LoadTrayPrefab(tileSetPath);
 		
 		string gameEvent = "LoadTheme";
 		Dictionary<string, string> gameEventParams = new Dictionary<string, string>();
@@ -3420,16 +3420,16 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		
 		if(summary != null && summary.isOutOfDate != outOfDate)
 		{
-			// didChange holds the previous value. The label is refreshed only on a move from
+			// wasOutOfDate holds the previous value. The label is refreshed only on a move from
 			// out-of-date to in-date.
-			bool didChange = summary.isOutOfDate;
+			bool wasOutOfDate = summary.isOutOfDate;
 			summary.isOutOfDate = outOfDate;
 			DataStorage.needToSaveSummaries = true;
 			
 			// If we are going from being out-of-date to being in-date, we need to refresh the status bar
 			// (If we are going from being in-date to out-of-date, the next moment will most likely contain a fetch
 			// and will thus refresh the status bar when all games have been synced)
-			if(index == currentGameIndex && didChange && outOfDate == false)
+			if(index == currentGameIndex && wasOutOfDate && outOfDate == false)
 			{
 				SetStatusLabel();
 			}
@@ -3442,12 +3442,12 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		{
 			if(summary != null)
 			{
-				bool didChange = summary.isOutOfDate;
+				bool wasOutOfDate = summary.isOutOfDate;
 				summary.isOutOfDate = outOfDate;
 				
 				if(currentGameIndex >= 0 && gameSummaryList[currentGameIndex] != null &&
 					summary.matchID == gameSummaryList[currentGameIndex].matchID && 
-					didChange && outOfDate == false)
+					wasOutOfDate && outOfDate == false)
 				{
 					SetStatusLabel();
 				}
@@ -3531,11 +3531,11 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 	{
 		// Debug builds read a separate branch so delays can be shortened for testing. Missing keys
 		// keep the current values.
-		var temp = SELROZA.Exoset.GetBranchAsDictionary(UnityEngine.Debug.isDebugBuild ? "Nudge_DEVELOPMENT": "Nudge");
-		if(temp != null && temp.ContainsKey("First"))
-			firstNudgeDelayMinutes = (int)(long)temp["First"];
-		if(temp != null && temp.ContainsKey("Subsequent"))
-			subsequentNudgeDelayMinutes = (int)(long)temp["Subsequent"];
+		var nudgeBranch = SELROZA.Exoset.GetBranchAsDictionary(UnityEngine.Debug.isDebugBuild ? "Nudge_DEVELOPMENT": "Nudge");
+		if(nudgeBranch != null && nudgeBranch.ContainsKey("First"))
+			firstNudgeDelayMinutes = (int)(long)nudgeBranch["First"];
+		if(nudgeBranch != null && nudgeBranch.ContainsKey("Subsequent"))
+			subsequentNudgeDelayMinutes = (int)(long)nudgeBranch["Subsequent"];
 	}
 
 	//For the purposes of a human opponent, work out what time to show the "Nudge" button after
