@@ -105,8 +105,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 
 	public string capabilities {
 		get {
-			string cap="n1"; //n=nudge, 1=can receive chat version 1
-			return cap;
+			return "n1"; //n=nudge, 1=can receive chat version 1
 		}
 	}
 	
@@ -830,9 +829,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			}
 		}
 		
-		GameObject phonePanelPrefab = this.rematchPhonePanelPrefab;
-		
-		rematchPanel = NGUITools.AddChild(centreAnchor.gameObject, phonePanelPrefab).GetComponent<RematchPanelBehaviour>();
+		rematchPanel = NGUITools.AddChild(centreAnchor.gameObject, rematchPhonePanelPrefab).GetComponent<RematchPanelBehaviour>();
 		rematchPanel.Open();
 	}
 	
@@ -1901,7 +1898,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 	
 	private void HighlightALine()
 	{
-		HighlightLine(lineList[0] as GridCoordinate[]);
+		HighlightLine(lineList[0]);
 		lineList.RemoveAt(0);
 		// Lines light 0.5s apart, with 0.25s after the last. Each one advances the score label by
 		// one step.
@@ -3410,8 +3407,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			return;
 		}
 		
-		TrayBehaviour asset = (TrayBehaviour)Resources.Load(path, typeof(TrayBehaviour));
-		trayPrefab = asset;
+		trayPrefab = (TrayBehaviour)Resources.Load(path, typeof(TrayBehaviour));
 	}
 	
 	public void SetGameOutOfDateFlag(int index, bool outOfDate)
