@@ -721,7 +721,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 					tray.HideCursor();
 					
 					// Off-grid positions keep the tile floating at height 0.5 over the hit point.
-					Vector3 dropPosition = new Vector3(hitInfo.point.x, 0.5f, hitInfo.point.z);
+					Vector3 dropPosition = new Vector3(hitInfo.point.x, TrayBehaviour.hoverHeight, hitInfo.point.z);
 					tray.SetFloatingTilePosition(dropPosition);
 					
 					tray.hoverState = (hoverTarget.IsValid())
@@ -733,7 +733,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 			{
 				tray.HideCursor();
 				
-				Vector3 dropPosition = new Vector3(hitInfo.point.x, 0.5f, hitInfo.point.z);
+				Vector3 dropPosition = new Vector3(hitInfo.point.x, TrayBehaviour.hoverHeight, hitInfo.point.z);
 				tray.SetFloatingTilePosition(dropPosition);
 				
 				tray.hoverState = TrayBehaviour.HoverState.OverTable;
@@ -1222,7 +1222,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 	
 	private void SetHudIcons()
 	{
-		for(int i = 0; i < 2; i++)
+		for(int i = 0; i < gameModel.players.Length; i++)
 		{
 			print("Personality: " + gameModel.players[i].name);
 			string iconName = gameModel.players[i].iconName;
@@ -2365,7 +2365,7 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 				}
 				
 				// Reset the tileColour flags that the Deserializer has set
-				for(int i = 0; i < 2; i++)
+				for(int i = 0; i < receivedGameModel.players.Length; i++)
 				{
 					if(receivedGameModel.players[i].pseudo == localPlayer.pseudo)
 					{
