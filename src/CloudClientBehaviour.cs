@@ -1300,9 +1300,9 @@ public class CloudClientBehaviour : CloudBuilder
 			{
 				possibleRandomMatchList = new List<string>();
 				string matchId;
-				foreach(object objectArray in matches)
+				foreach(object matchObject in matches)
 				{
-					Dictionary<string, object> m = (Dictionary<string, object>)objectArray;
+					Dictionary<string, object> m = (Dictionary<string, object>)matchObject;
 					matchId = (string)m["matchid"];
 					possibleRandomMatchList.Add(matchId);
 				}
@@ -1440,9 +1440,9 @@ public class CloudClientBehaviour : CloudBuilder
 		{
 			List<object> matches = (List<object>)jsonDict["arrayMatch"];
 			List<string> possibleMatchList = new List<string>();
-			foreach(object objectArray in matches)
+			foreach(object matchObject in matches)
 			{
-				Dictionary<string, object> m = (Dictionary<string, object>)objectArray;
+				Dictionary<string, object> m = (Dictionary<string, object>)matchObject;
 				string matchID = (string)m["matchID"];
 				string owner = (string)m["owner"];
 				ZalvaRa.LogInfo("Match: " + matchID + " vs. " + owner);
@@ -1604,11 +1604,11 @@ public class CloudClientBehaviour : CloudBuilder
 		string matchID = (string)jsonDict["matchID"];
 		string fromPseudoID = (string)jsonDict["fromPseudoID"];
 		Dictionary<string, object> matchState = (Dictionary<string, object>)jsonDict["matchState"];
-		int stateInt = 0;
-		int.TryParse((string)jsonDict["phase"], out stateInt);
+		int phase = 0;
+		int.TryParse((string)jsonDict["phase"], out phase);
 
 		Dictionary<string, object> gameDict = (Dictionary<string, object>)matchState["state"];
-		gameController.ReceiveCloudMatchData(matchID, fromPseudoID, gameDict, stateInt);
+		gameController.ReceiveCloudMatchData(matchID, fromPseudoID, gameDict, phase);
 		
 		gameController.UpdateGamesWindowList();
 	}
