@@ -1226,8 +1226,7 @@ public class CloudClientBehaviour : CloudBuilder
 		
 		foreach (Mijnlieff.Model.Identity i in friendSet)
 		{
-			object s = i.SerializeIdentity();
-			idenList.Add(s);
+			idenList.Add(i.SerializeIdentity());
 		}
 		string friendSetString = Json.Serialize(idenList);
 		PlayerPrefs.SetString("friendSet", friendSetString);
@@ -1247,8 +1246,7 @@ public class CloudClientBehaviour : CloudBuilder
 				foreach (object o in idenList)
 				{
 					Mijnlieff.Model.Identity i = new Mijnlieff.Model.Identity();
-					bool success = i.DeserializeIdentity(o);
-					if (!success) return false;
+					if (!i.DeserializeIdentity(o)) return false;
 					fs.Add(i);
 				}
 				friendSet = fs;
