@@ -1,10 +1,4 @@
 using UnityEngine;
-internal class EmptyPlaceholder
-{
-    public EmptyPlaceholder()
-    {
-    }
-}
 
 /// <summary>
 /// A panel moves Closed, Opening, Open, Closing, then back to Closed.
