@@ -217,12 +217,12 @@ public class ZalvaRa
 		AndroidJNI.AttachCurrentThread();
 		using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using( AndroidJavaObject activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				using AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
 				//Get the version, put it in a string
-				string aString = cls_ZalvaRa.CallStatic<string>("getApplicationVersion");
-				return aString;
+				string version = cls_ZalvaRa.CallStatic<string>("getApplicationVersion");
+				return version;
 			}
 		}
 	}
@@ -241,7 +241,7 @@ public class ZalvaRa
 		AndroidJNI.AttachCurrentThread();
 		using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using( AndroidJavaObject activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				AndroidJavaClass cls_AWUnityPlayerNativeActivity = new AndroidJavaClass("com.lannelor.mijnlieff.AWUnityPlayerNativeActivity");
 				cls_AWUnityPlayerNativeActivity.CallStatic("inviteFriendsRequestDialog", excludeFbidCsv, a_title, a_message, platformCsv);
@@ -268,11 +268,11 @@ public class ZalvaRa
 		AndroidJNI.AttachCurrentThread();
 		using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using( AndroidJavaObject activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
-				string v = cls_ZalvaRa.CallStatic<string>("getDeviceUniqueID");
-				return v;
+				string deviceID = cls_ZalvaRa.CallStatic<string>("getDeviceUniqueID");
+				return deviceID;
 			}
 		}
 	}
@@ -307,7 +307,7 @@ public class ZalvaRa
 		AndroidJNI.AttachCurrentThread();
 		using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using( AndroidJavaObject activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
 				cls_ZalvaRa.CallStatic("AWShowWebViewForm", a_url);
@@ -320,7 +320,7 @@ public class ZalvaRa
 		AndroidJNI.AttachCurrentThread();
 		using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using( AndroidJavaObject activty = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using( AndroidJavaObject activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				AndroidJavaClass cls_ZalvaRa = new AndroidJavaClass("com.lannelor.ctl.util.ZalvaRa");
 				cls_ZalvaRa.CallStatic("AWShowRateAppNook", a_EAN);
