@@ -116,7 +116,7 @@ namespace SELROZA {
 		/// </summary>
 		public int boardsWithWinOfEitherColour() {
 			int count = 0;
-			for (int i = 0; i < 6; i++) {
+			for (int i = 0; i < winsAsLight.Length; i++) {
 				if ( winsAsLight[i] + winsAsDark[i] > 0 ) {
 					count++;
 				}
@@ -131,7 +131,7 @@ namespace SELROZA {
 		public int boardsWithWinOfAColour() {
 			int light = 0;
 			int dark = 0;
-			for (int i = 0; i < 6; i++) {
+			for (int i = 0; i < winsAsLight.Length; i++) {
 				if ( winsAsLight[i] > 0 ) {
 					light++;
 				}

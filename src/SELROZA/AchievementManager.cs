@@ -423,7 +423,7 @@ namespace SELROZA {
 
 			foreach (AchievementBoardStat boardStat in boardStatsList ) {
 				Dictionary<string, object> attobj = new Dictionary<string, object>();
-				for (int i=0; i< 6; i++ ) {
+				for (int i=0; i< boardStat.winsAsLight.Length; i++ ) {
 					attobj["l" + i] = boardStat.winsAsLight[i].ToString();
 					attobj["d" + i] = boardStat.winsAsDark[i].ToString();
 				}
@@ -448,7 +448,7 @@ namespace SELROZA {
 
 					AchievementBoardStat boardStat = GetBoardStat(boardName);
 					if ( boardStat != null ) {
-						for (int i=0; i< 6; i++ ) {
+						for (int i=0; i< boardStat.winsAsLight.Length; i++ ) {
 							// Convert.ToInt32 accepts the string form that Serialize writes.
 							boardStat.winsAsLight[i] = System.Convert.ToInt32(attobj["l" + i]);
 							boardStat.winsAsDark[i] = System.Convert.ToInt32(attobj["d" + i]);
