@@ -407,10 +407,10 @@ public class DataStorage
         {
             try
             {
-                object editObject = MiniJSON.Json.Deserialize(text);
+                object achievementsObject = MiniJSON.Json.Deserialize(text);
                 // Deserializes into the existing manager rather than a new instance, so a failed
                 // load may leave it partly updated.
-                if (gameController.achievementManager.Deserialize(editObject))
+                if (gameController.achievementManager.Deserialize(achievementsObject))
                 {
                     return true;
                 }
