@@ -60,14 +60,14 @@ public class TrayBehaviour : MonoBehaviour
 		// Create the initial stack:
 		for (var si=0; si<2; si++) { // over light and dark
 			var stackTransform = (si==0)	? lightStack : darkStack;
-			TileStackModel a_stack = gameModel.grid.stackArray[si];
-			print("Stack has " + a_stack.Count + " items");
+			TileStackModel stackModel = gameModel.grid.stackArray[si];
+			print("Stack has " + stackModel.Count + " items");
 			// Indexed by (int)TileType, so this assumes exactly four tile types.
 			var typeCount = new int[4];
-			foreach (var model in a_stack) {
+			foreach (var model in stackModel) {
 				typeCount[(int)model.type]++;
 			}
-			foreach (var model in a_stack) {
+			foreach (var model in stackModel) {
 				// Counting down gives each tile of a type its height in that pile, so the last
 				// tile of a type lands at the bottom (height 0).
 				typeCount[(int)model.type]--;
@@ -167,10 +167,10 @@ public class TrayBehaviour : MonoBehaviour
 		if (Physics.Raycast(a_ray, out hit, 100f, boardLayer)) {
 			TileBehaviour hitTile = hit.transform.GetComponent<TileBehaviour>();
 			// Search the matching stack for an intersecting tile:
-			Transform a_stack;
+			Transform stack;
 			float x=hitTile.transform.position.x, z=hitTile.transform.position.z;
-			a_stack = (hitTile.colour==TileColour.Light)	? lightStack : darkStack;
-			foreach (Transform tileObj in a_stack) {
+			stack = (hitTile.colour==TileColour.Light)	? lightStack : darkStack;
+			foreach (Transform tileObj in stack) {
 				// Finds the tile by exact x/z match, so it only finds tiles whose position equals
 				// the hit tile's exactly.
 				if (tileObj.position.x==x && tileObj.position.z==z) {
@@ -183,9 +183,9 @@ public class TrayBehaviour : MonoBehaviour
 
 
 	public bool RayHitsDragZone(Ray a_ray) {
-		int boardLayer = 1<<10; // "DragZone" only
+		int dragZoneLayer = 1<<10; // "DragZone" only
 		RaycastHit hit;
-		return Physics.Raycast(a_ray, out hit, 100f, boardLayer);
+		return Physics.Raycast(a_ray, out hit, 100f, dragZoneLayer);
 	}
 
 
@@ -390,8 +390,8 @@ public class TrayBehaviour : MonoBehaviour
 		if (b != null) {
 			// Index within the 2x2 board, row-major: (origin.col+1, origin.row+1) gives 1 + 2*1 =
 			// 3.
-			int boardJ = (a_col-b.origin.column) + 2*(a_row-b.origin.row);
-			return b.tileHightlight[boardJ];
+			int cellIndex = (a_col-b.origin.column) + 2*(a_row-b.origin.row);
+			return b.tileHightlight[cellIndex];
 		}
 		return null;
 	}
@@ -399,8 +399,8 @@ public class TrayBehaviour : MonoBehaviour
 	public GameObject GetBoardBlocked(int a_col, int a_row) {
 		BoardBehaviour b = GetBoardAtCoordinate(a_col, a_row);
 		if (b != null) {
-			int boardJ = (a_col-b.origin.column) + 2*(a_row-b.origin.row);
-			return b.tileBlocked[boardJ];
+			int cellIndex = (a_col-b.origin.column) + 2*(a_row-b.origin.row);
+			return b.tileBlocked[cellIndex];
 		}
 		return null;
 	}
