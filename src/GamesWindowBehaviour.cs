@@ -249,7 +249,7 @@ public class GamesWindowBehaviour : MonoBehaviour {
 
 		this.gameController.menuWindowBehaviour.menuNotificationBadge.GetComponent<NotificationBadgeScript>().ShowBadge();
 
-		DisableEntries();
+		EnableEntries();
 
 		ProfileTextureBehaviour profile = this.peopleButton.transform.Find("Profile").GetComponent<ProfileTextureBehaviour>();
 		if ( profile.gameObject.activeSelf ) {
@@ -317,9 +317,9 @@ public class GamesWindowBehaviour : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Despite its name, this method sets the colliders to enabled.
+	/// Sets the entries' colliders to enabled.
 	/// </summary>
-	private void DisableEntries ()
+	private void EnableEntries ()
 	{
 		foreach ( Transform child in this.table.transform ) {
 			if ( child.collider != null ) {
