@@ -59,10 +59,10 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 		var x = 0;
 		var y = 0;
 		var count = 0;
-		// Boards wrap once, after `rows` entries. For example, 6 layouts give rows 3, so boards
+		// Boards wrap once, after `boardsPerRow` entries. For example, 6 layouts give 3 per row, so boards
 		// 0–2 form the top row and 3–5 the second. The equality test fires only once, so 5 layouts
 		// give rows of 2 and 3.
-		var rows = TrayLayout.standardLayoutArray.Length / 2;
+		var boardsPerRow = TrayLayout.standardLayoutArray.Length / 2;
 		var selected = false;
 		foreach (var board in preferredBoard) {
 			var boardGO = (GameObject)Instantiate(prefabLayoutCheckbox.gameObject, Vector3.zero, Quaternion.identity);
@@ -94,7 +94,7 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 			count++;
 
 			// If we have more than we need, start a second row
-			if (count == rows) {
+			if (count == boardsPerRow) {
 				x = 0;
 				y -= maxBoardWidth;
 			}
@@ -104,10 +104,10 @@ public class VikingIntroPanelBehaviour : MonoBehaviour {
 			defeatToUnlockLabel.gameObject.SetActive (true);
 			// Places the label one board spacing below the last row of boards.
 			defeatToUnlockLabel.transform.localPosition = new Vector3 (0, layoutCheckboxesParent.localPosition.y + y - maxBoardWidth, layoutCheckboxesParent.localPosition.z);
-			string Name = Localization.Localize(viking.sex == VikingModel.Sex.Male? "VikingIntro_DefeatToUnlockMale": "VikingIntro_DefeatToUnlockFemale");
-			Name = Name.Replace("#N", viking.identity.name);
-			Name = Name.Replace("#L", Localization.Localize ("TrayLayout_" + preferredBoard[0].name));
-			defeatToUnlockLabel.text = Name;
+			string unlockText = Localization.Localize(viking.sex == VikingModel.Sex.Male? "VikingIntro_DefeatToUnlockMale": "VikingIntro_DefeatToUnlockFemale");
+			unlockText = unlockText.Replace("#N", viking.identity.name);
+			unlockText = unlockText.Replace("#L", Localization.Localize ("TrayLayout_" + preferredBoard[0].name));
+			defeatToUnlockLabel.text = unlockText;
 			var screenSize = CameraBehaviour.instance.GetNGUIScreenSize();
 			defeatToUnlockLabel.width = (int)(screenSize.x * 0.55f);
 		} else {
