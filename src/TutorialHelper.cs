@@ -165,8 +165,8 @@ public class TutorialHelper {
 	void ShowMessage(Message a_message, bool a_activateScreenHider = false, float a_seconds = 998f) {
 		if (!hasBeenShown[(int)a_message]) {
 			// Localisation key is "Tutorial_" followed by the enum name, e.g. "Tutorial_Welcome".
-			String m = Localization.Localize("Tutorial_"+a_message, null);
-			notificationPanel.DisplayTutorialNotification(m, a_activateScreenHider, a_seconds);
+			String messageText = Localization.Localize("Tutorial_"+a_message, null);
+			notificationPanel.DisplayTutorialNotification(messageText, a_activateScreenHider, a_seconds);
 			hasBeenShown[(int)a_message] = true;
 			changesHaveBeenSaved = false;
 			lastMessage = a_message;
