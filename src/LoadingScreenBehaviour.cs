@@ -224,7 +224,7 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 			tipState[i] = Localization.Exists("Loading_Tips_" + i) ? 'N' : 'x';
 		}
 
-		bool ok = false;
+		bool tipAvailable = false;
 
 		if (playerPrefsTipState != null)
 		{
@@ -249,13 +249,13 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 		{
 			if (tipState[i] == 'n' || tipState[i] == 'N')
 			{
-				ok = true;
+				tipAvailable = true;
 			}
 		}
 
-		Debug.Log("TipState: " + new string(tipState) + "\nHas available? " + ok);
+		Debug.Log("TipState: " + new string(tipState) + "\nHas available? " + tipAvailable);
 
-		if (!ok)
+		if (!tipAvailable)
 		{
 			// start again as all tips have been shown
 
@@ -265,11 +265,11 @@ public class LoadingScreenBehaviour : CameraBaseBehaviour
 				if (tipState[i] == 'y')
 				{
 					tipState[i] = 'n'; // reset the states
-					ok = true; // A tip can be found
+					tipAvailable = true; // A tip can be found
 				}
 			}
 
-			if (!ok)
+			if (!tipAvailable)
 			{
 				return string.Empty;
 			}
