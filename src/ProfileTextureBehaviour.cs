@@ -35,36 +35,36 @@ public class ProfileTextureBehaviour : MonoBehaviour {
     }
 
     public void Load(Identity a_identity, Behaviour a_behaviour) {
-        string lCace = null;
+        string lIconName = null;
         // An anonymous first player gets the generic "player" image, not an icon of its own.
         if(a_identity.type == PlayerType.Anonymous && a_identity.iconName == "player1") {
-            lCace = "player";
+            lIconName = "player";
         } else if(a_identity.iconName == "player2" || a_identity.iconName == "localgame" || a_identity.type == PlayerType.AI || a_identity.iconName == "unknown") {
-            lCace = a_identity.iconName;
+            lIconName = a_identity.iconName;
         } else {
             // With no pseudo, "player" becomes the pending name, which the arrival check treats as
             // the local player.
-            string lPath = !string.IsNullOrEmpty(a_identity.pseudo) ? a_identity.pseudo : "player";
+            string lPseudo = !string.IsNullOrEmpty(a_identity.pseudo) ? a_identity.pseudo : "player";
             Texture2D facebookTexture = FacebookPictureMap.GetTexture(a_identity);
             if(facebookTexture == null) {
-                Debug.Log("ProfileTextureBehaviour missing image for '" + a_identity + "'(" + lPath + "): waiting");
+                Debug.Log("ProfileTextureBehaviour missing image for '" + a_identity + "'(" + lPseudo + "): waiting");
                 // The generic image stays up until a social picture with the pending name arrives.
-                lCace = "player";
-                this.pendingTextureName = lPath;
+                lIconName = "player";
+                this.pendingTextureName = lPseudo;
             } else {
                 this.textureComponent.mainTexture = facebookTexture;
             }
         }
 
-        if(lCace != null) {
+        if(lIconName != null) {
             // Character images are cached per icon name in a static map shared by all instances,
             // so each is loaded at most once.
-            if(ProfileTextureBehaviour.vikingTextureMap.ContainsKey(lCace)) {
-                this.textureComponent.mainTexture = ProfileTextureBehaviour.vikingTextureMap[lCace];
+            if(ProfileTextureBehaviour.vikingTextureMap.ContainsKey(lIconName)) {
+                this.textureComponent.mainTexture = ProfileTextureBehaviour.vikingTextureMap[lIconName];
             } else {
-                Texture2D lVikin = Resources.Load("Vikings/" + lCace, typeof(Texture2D)) as Texture2D;
-                this.textureComponent.mainTexture = lVikin;
-                ProfileTextureBehaviour.vikingTextureMap[lCace] = lVikin;
+                Texture2D lVikingTexture = Resources.Load("Vikings/" + lIconName, typeof(Texture2D)) as Texture2D;
+                this.textureComponent.mainTexture = lVikingTexture;
+                ProfileTextureBehaviour.vikingTextureMap[lIconName] = lVikingTexture;
             }
         }
     }
@@ -99,8 +99,8 @@ public class ProfileTextureBehaviour : MonoBehaviour {
             }
         }
 
-        float pixelsPerSprite = (float)h / (float)w;
-        this.textureComponent.uvRect = new Rect(index * pixelsPerSprite,0,pixelsPerSprite,1);
+        float spriteUVWidth = (float)h / (float)w;
+        this.textureComponent.uvRect = new Rect(index * spriteUVWidth,0,spriteUVWidth,1);
         
     }
 
