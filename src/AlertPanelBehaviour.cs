@@ -106,7 +106,7 @@ public class AlertPanelBehaviour : MonoBehaviour {
 		contentLabel.bitmapFont.WrapText (contentLabel.text, out wrappedContent);
 		Debug.Log ("Content wrapped: " + wrappedContent + "; lineWidth: " + NGUIText.current.lineWidth);
 		Vector2 v = contentLabel.bitmapFont.CalculatePrintedSize(wrappedContent);
-		int contentHeight = (int)contentLabel.height;
+		int contentHeight = contentLabel.height;
 		Debug.Log ("Title: " + titleLabel.text + "; titleHeight:" + titleHeight + " contentHeight:" + contentHeight);
 		
 		int buttonHeight = centreButton.transform.Find("Background").GetComponent<UISprite>().height;
