@@ -35,8 +35,8 @@ public class BackgroundBehaviour : MonoBehaviour
 			gameController.scoresPanel.scoresLabels[0].color = uiColour;
 			gameController.scoresPanel.scoresLabels[1].color = uiColour;
 			// The score sprite must be a sibling named "Sprite" of the first score label.
-			UISprite u = gameController.scoresPanel.scoresLabels[0].transform.parent.Find("Sprite").GetComponent<UISprite>();
-			u.color = uiColour;
+			UISprite scoreSprite = gameController.scoresPanel.scoresLabels[0].transform.parent.Find("Sprite").GetComponent<UISprite>();
+			scoreSprite.color = uiColour;
 		}
 	}
 	
