@@ -36,13 +36,13 @@ public class BlurAlpha : MonoBehaviour
 			if (SystemInfo.deviceModel.StartsWith (pair.Key))
 			{
 				string[] tokens = SystemInfo.deviceModel.Substring (pair.Key.Length).Split (',');
-				int iPhoneModel;
+				int majorModel;
 				// Device names matching no prefix, such as non-iOS devices, or with an unparsable
 				// major, keep the blur on.
-				if (Int32.TryParse (tokens[0], out iPhoneModel))
+				if (Int32.TryParse (tokens[0], out majorModel))
 				{
-					print (pair.Key + " major model: " + iPhoneModel);
-					if (iPhoneModel < pair.Value)
+					print (pair.Key + " major model: " + majorModel);
+					if (majorModel < pair.Value)
 						disabled = true;
 				}
 				else
