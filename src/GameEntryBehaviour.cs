@@ -16,7 +16,7 @@ public class GameEntryBehaviour : MonoBehaviour {
 	public UILabel nameLabel;
 	public UILabel statusLabel;
 
-	const float removeX = 96f;
+	public const float removeX = 96f;
 	bool isSlid;
 
 	// The game's short status texts, in GameState's order; a resigned game is one the opponent left.

@@ -45,7 +45,7 @@ public class GameEntryDragBehaviour : MonoBehaviour {
 			print("Released");
 
 			// Check if we should enable remove button: are we in remove position?
-			if (gameEntry.transform.localPosition.x >= 96f) {
+			if (gameEntry.transform.localPosition.x >= GameEntryBehaviour.removeX) {
 				gameEntry.removeButton.collider.enabled = true;
 			}
 
