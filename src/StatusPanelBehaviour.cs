@@ -111,13 +111,13 @@ public class StatusPanelBehaviour : MonoBehaviour {
 		
 		for(int i = 0; i < buttonsParent.childCount; i++)
 		{
-			Transform t = buttonsParent.GetChild(i);
+			Transform button = buttonsParent.GetChild(i);
 			
 			if(a_scaled)
 			{
-				TweenScale.Begin(t.gameObject, duration, new Vector3(1.5f, 1.5f, 1.5f));
+				TweenScale.Begin(button.gameObject, duration, new Vector3(1.5f, 1.5f, 1.5f));
 			}
-			UISprite buttonSprite = t.Find("Background").GetComponent<UISprite>();
+			UISprite buttonSprite = button.Find("Background").GetComponent<UISprite>();
 			TweenAlpha alphaTween = TweenAlpha.Begin(buttonSprite.gameObject, duration, 0.0f);
 
 			
@@ -127,7 +127,7 @@ public class StatusPanelBehaviour : MonoBehaviour {
 				alphaTween.callWhenFinished = "FinishedHidingButtons";
 			}
 			
-			UILabel buttonLabel = t.Find("Label").GetComponent<UILabel>();
+			UILabel buttonLabel = button.Find("Label").GetComponent<UILabel>();
 			TweenAlpha.Begin(buttonLabel.gameObject, duration, 0.0f);
 		}
 
