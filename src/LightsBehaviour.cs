@@ -72,8 +72,8 @@ public class LightsBehaviour : MonoBehaviour
 	private void _TweenFromInitialLighting( float a_value )
 	{
 		// Ambient rises from black to its full grey while the point light falls from 3 to 1.
-		float val = 0.39607844f * a_value;
-		RenderSettings.ambientLight = new Color( val, val, val, 1f );
+		float grey = 0.39607844f * a_value;
+		RenderSettings.ambientLight = new Color( grey, grey, grey, 1f );
 		
 		pointLight.intensity = 3f - 2f * a_value;
 	}
