@@ -1135,7 +1135,7 @@ namespace Mijnlieff.Model.AI
 							// Moves whose search finished normally get the full score. The
 							// personality's random spread is added, and the sign is flipped for
 							// negative play strength.
-							if (aiPool [it].finishedugly == false)
+							if (aiPool [it].cutShort == false)
 							{
 								Move move = internalPotentialMoveList [it];
 
@@ -1383,7 +1383,7 @@ namespace Mijnlieff.Model.AI
             foreach (Move move in newMoveList)
             {
 				// Returning alpha early gives a partial result rather than a full search. Callers
-				// tell such results apart from complete ones with the finishedugly flag.
+				// tell such results apart from complete ones with the cutShort flag.
 				if (aiInstruction == WorkingInstruction.ReturnBestNow || AITimeFraction > 0.95)
 				{
 					return pAlpha;

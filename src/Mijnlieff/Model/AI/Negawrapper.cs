@@ -14,7 +14,7 @@ namespace Mijnlieff.Model.AI
 	public class Negawrapper
 	{
 		private int _hv;
-		private int _n;
+		private int _moveIndex;
 		private ManualResetEvent _doneEvent;
 		private AIModel _parent;
 
@@ -27,11 +27,11 @@ namespace Mijnlieff.Model.AI
 		public bool finished;
 		public bool working;
 		public decimal progressfraction;
-		public bool finishedugly;
+		public bool cutShort;
 		
-		public Negawrapper(AIModel parent, AIStateModel pState, int pDepth, int pAlpha, int pBeta, int pCurrentPlayer, int n, ManualResetEvent doneEvent)
+		public Negawrapper(AIModel parent, AIStateModel pState, int pDepth, int pAlpha, int pBeta, int pCurrentPlayer, int moveIndex, ManualResetEvent doneEvent)
 		{
-			_n = n;
+			_moveIndex = moveIndex;
 			_doneEvent = doneEvent;
 			_parent = parent;
 			_pState = pState;
@@ -41,7 +41,7 @@ namespace Mijnlieff.Model.AI
 			_pCurrentPlayer = pCurrentPlayer;
 			finished = false;
 
-			finishedugly = false;
+			cutShort = false;
 		}
 
 		/// <summary>
@@ -62,7 +62,7 @@ namespace Mijnlieff.Model.AI
 			// Marks results cut short by a ReturnBestNow instruction.
 			if (_parent.AiInstruction == WorkingInstruction.ReturnBestNow)
 			{
-				finishedugly = true;
+				cutShort = true;
 			}
 			working = false;
 			progressfraction = 1;
@@ -70,9 +70,9 @@ namespace Mijnlieff.Model.AI
 			_doneEvent.Set();
 		}
 
-		public int N
+		public int MoveIndex
 		{
-			get { return _n; }
+			get { return _moveIndex; }
 		}
 		
 		public int HV {
