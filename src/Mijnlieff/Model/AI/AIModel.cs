@@ -1278,10 +1278,10 @@ namespace Mijnlieff.Model.AI
 			bool reachedEnd = false;
 
 			int otherplayer = (pCurrentPlayer == 2) ? 1 : 2;
-			int probablyGameOver = pState.statePieceCount[otherplayer - 1, 0] + pState.statePieceCount[otherplayer - 1, 1] + pState.statePieceCount[otherplayer - 1, 2] + pState.statePieceCount[otherplayer - 1, 3];
+			int otherHandTotal = pState.statePieceCount[otherplayer - 1, 0] + pState.statePieceCount[otherplayer - 1, 1] + pState.statePieceCount[otherplayer - 1, 2] + pState.statePieceCount[otherplayer - 1, 3];
 			// When the side to reply holds no tiles, the position is treated as terminal and is
 			// scored at once.
-			if (probablyGameOver == 0)
+			if (otherHandTotal == 0)
             {
 				reachedEnd = true;
 
@@ -1317,8 +1317,8 @@ namespace Mijnlieff.Model.AI
 			
 			int greed = 0;
 			int cruelty = 0;
-			int clusterlike = 0;
-			int clusterliness = 0;
+			int ownNeighbours = 0;
+			int nodeBonus = 0;
 
 			// Bonuses grow with the square of the depth fraction. For example, with maxDepth 3 the
 			// factor is (1/4)^2 = 0.0625 at pDepth 1 and (3/4)^2 = 0.5625 at pDepth 3.
@@ -1349,17 +1349,17 @@ namespace Mijnlieff.Model.AI
 					{
 						if (i != LastMove.x && j != LastMove.y && pState.stateBoard[i, j] == pCurrentPlayer)
 						{
-							clusterlike++;
+							ownNeighbours++;
 						}
 					}
 				}
 
-				clusterliness += ADJACENTNEG * (int)(clusterlike * multiplierDepth * _coefficientClusterWeight * playerPersonality[pCurrentPlayer].aiClusterPreference);
+				nodeBonus += ADJACENTNEG * (int)(ownNeighbours * multiplierDepth * _coefficientClusterWeight * playerPersonality[pCurrentPlayer].aiClusterPreference);
 
 
-				if (clusterlike > 0)
+				if (ownNeighbours > 0)
 				{
-					int lineonyourmove = 0;
+					int linesFromLastMove = 0;
 					for (int dir = 0; dir < 4; dir++)
 					{
 						if (lineStart[LastMove.x, LastMove.y, dir])
@@ -1367,19 +1367,19 @@ namespace Mijnlieff.Model.AI
 							if (pState.stateBoard[LastMove.x + (1 * dInc[dir, 0]), LastMove.y + (1 * dInc[dir, 1])] == pCurrentPlayer
 							&&	pState.stateBoard[LastMove.x + (2 * dInc[dir, 0]), LastMove.y + (2 * dInc[dir, 1])] == pCurrentPlayer)
 							{ 
-								lineonyourmove += 1;
+								linesFromLastMove += 1;
 							}
 						}
 					}
 
-					greed = (int)(lineonyourmove * multiplierDepth * _coefficientWeightLine * playerPersonality[pCurrentPlayer].aiGreedCoefficient);
-					clusterliness += greed;
+					greed = (int)(linesFromLastMove * multiplierDepth * _coefficientWeightLine * playerPersonality[pCurrentPlayer].aiGreedCoefficient);
+					nodeBonus += greed;
 				}
 			}
-			// clusterliness is a per-node bonus that is added to every child score after negation,
+			// nodeBonus is a per-node bonus that is added to every child score after negation,
 			// so it shifts this node's result as a whole.
-			clusterliness += CRUELTYMODNEG * cruelty;
-			int tempValue = 0;
+			nodeBonus += CRUELTYMODNEG * cruelty;
+			int childValue = 0;
             foreach (Move move in newMoveList)
             {
 				// Returning alpha early gives a partial result rather than a full search. Callers
@@ -1422,20 +1422,20 @@ namespace Mijnlieff.Model.AI
                 newState.stateCurrentPlayer = otherplayer;
 
                 // The window is negated and swapped, -beta to -alpha, as negamax requires.
-                tempValue = RECURSENEG * negamax(NegaStatePool, newState, pDepth + 1, -pBeta, -pAlpha, otherplayer, false, out childProgress);
+                childValue = RECURSENEG * negamax(NegaStatePool, newState, pDepth + 1, -pBeta, -pAlpha, otherplayer, false, out childProgress);
 
                 NegaStatePool.PutObject(newState);
-                tempValue += clusterliness;
+                childValue += nodeBonus;
 
                 // Beta cutoff: the parent already has a better choice, so the remaining siblings
                 // are skipped. Skipping them does not change the result.
-                if (tempValue >= pBeta)
+                if (childValue >= pBeta)
                 {
-                    return tempValue;
+                    return childValue;
                 }
-                if (tempValue > pAlpha)
+                if (childValue > pAlpha)
                 {
-                    pAlpha = tempValue;
+                    pAlpha = childValue;
                 }
 
                 if (isTopLevel)
