@@ -364,7 +364,7 @@ namespace Mijnlieff.Model.AI
 				}
 			}
 
-			bool anywhite;
+			bool anyMissing;
 
 			for (int y = 0; y <= extenty; y++)
 			{
@@ -384,7 +384,7 @@ namespace Mijnlieff.Model.AI
 						for (int dir = 0; dir < 4; dir++)
 						{
 							lineStart[x, y, dir] = false;
-							anywhite = false;
+							anyMissing = false;
 							for (int seg = 0; seg <= 2; seg++)
 							{
 								int sx = x + (seg * dInc[dir, 0]);
@@ -392,11 +392,11 @@ namespace Mijnlieff.Model.AI
 
 								if (sx < 0 || sx > extentx || sy < 0 || sy > extenty || simpleGrid[x + (seg * dInc[dir, 0]), y + (seg * dInc[dir, 1])] == -1)
 								{
-									anywhite = true;
+									anyMissing = true;
 								}
 							}
 
-							if (anywhite == false)
+							if (anyMissing == false)
 							{
 								lineStart[x, y, dir] = true;
 								for (int seg = 0; seg <= 2; seg++)
@@ -469,18 +469,18 @@ namespace Mijnlieff.Model.AI
                         highlightGridCoordinateList.Add(new GridCoordinate(x, y));
                     }
 
-                    foreach (TileType foo in (TileType[])Enum.GetValues(typeof(TileType)))
+                    foreach (TileType tileType in (TileType[])Enum.GetValues(typeof(TileType)))
                     {
-                        if (foo != TileType.None)
+                        if (tileType != TileType.None)
                         {
-                            if (pHand[(int)foo] > 0)
+                            if (pHand[(int)tileType] > 0)
                             {
                                 Move move = new Move();
                                 move.firstMove = false;
                                 move.pass = false;
-                                move.x = (int)x;
-                                move.y = (int)y;
-                                move.tile = foo;
+                                move.x = x;
+                                move.y = y;
+                                move.tile = tileType;
                                 move.estimatedvalue = _coefficientClusterWeight * controlValue[x, y];
 
                                 pMoveList.Add(move);
@@ -630,15 +630,15 @@ namespace Mijnlieff.Model.AI
 			if (ydist > 0) ydir = 1;
 			if (ydist < 0) ydir = -1;
 
-			int dinc = 0;
-			dinc = Math.Max(Math.Abs(xdist), Math.Abs(ydist));
+			int steps = 0;
+			steps = Math.Max(Math.Abs(xdist), Math.Abs(ydist));
 
 
 			int tx = 0;
 			int ty = 0;
 
 			int a = 0;
-			for (a = 1; a < dinc; a++)
+			for (a = 1; a < steps; a++)
 			{
 				tx = x1 + (a * xdir);
 				ty = y1 + (a * ydir);
@@ -1481,7 +1481,7 @@ namespace Mijnlieff.Model.AI
 
 		/// <summary>
 		/// Counts completed three-in-a-rows for each player, using the windows precomputed in
-		/// lineStart. Only cells with x1 &gt; 0 are examined, and player p's count goes into
+		/// lineStart. Only cells with owner &gt; 0 are examined, and player p's count goes into
 		/// stateScore[p-1].
 		/// </summary>
 		private void SetStateScores(AIStateModel state)
@@ -1493,17 +1493,17 @@ namespace Mijnlieff.Model.AI
 			{
 				for (int x = 0; x <= extentx; x++)
 				{
-					int x1 = state.stateBoard[x, y];
-					if (x1 > 0)
+					int owner = state.stateBoard[x, y];
+					if (owner > 0)
 					{
 						for (int dir = 0; dir < 4; dir++)
 						{
 							if (lineStart[x, y, dir])
 							{
-								if (state.stateBoard[x + (1 * dInc[dir, 0]), y + (1 * dInc[dir, 1])] == x1
-								&& state.stateBoard[x + (2 * dInc[dir, 0]), y + (2 * dInc[dir, 1])] == x1)
+								if (state.stateBoard[x + (1 * dInc[dir, 0]), y + (1 * dInc[dir, 1])] == owner
+								&& state.stateBoard[x + (2 * dInc[dir, 0]), y + (2 * dInc[dir, 1])] == owner)
 								{
-									state.stateScore[x1 - 1]++;
+									state.stateScore[owner - 1]++;
 								}
 							}
 						}
@@ -1524,12 +1524,12 @@ namespace Mijnlieff.Model.AI
 				return 0;
 			}
 
-			int othr = (pThisPlayer == 1) ? 2 : 1;
+			int otherPlayer = (pThisPlayer == 1) ? 2 : 1;
 
 			int r = 0;
 
-			bool PlayerA_win = false;
-			bool PlayerB_win = false;
+			bool thisPlayerAhead = false;
+			bool otherPlayerAhead = false;
 
 			// A negative play strength reverses the line term, so the AI plays against itself.
 			float lineStrength = playerPersonality[pThisPlayer].aiPlayStrength * _coefficientWeightLine;
@@ -1545,12 +1545,12 @@ namespace Mijnlieff.Model.AI
 
 			if (r > 0)
 			{
-				PlayerA_win = true;
+				thisPlayerAhead = true;
 			}
 
 			if (r < 0)
 			{
-				PlayerB_win = true;
+				otherPlayerAhead = true;
 			}
 
             if (state.stateLastMove.pass == false)
@@ -1559,10 +1559,10 @@ namespace Mijnlieff.Model.AI
 			}
 
 			//Punish Opponent with higher CV
-			int myvalue = 0;
+			int myPieces = 0;
 			int myCV = 0;
-			int otrCV = 0;
-			int otrvalue = 0;
+			int otherCV = 0;
+			int otherPieces = 0;
 
 			for (int y = 0; y <= extenty; y++)
 			{
@@ -1570,29 +1570,29 @@ namespace Mijnlieff.Model.AI
 				{
 					if (state.stateBoard[x, y] == pThisPlayer)
 					{
-						myvalue++;
+						myPieces++;
 						myCV += controlValue[x, y];
 					}
-					else if (state.stateBoard[x, y] == othr)
+					else if (state.stateBoard[x, y] == otherPlayer)
 					{
-						otrvalue++;
-						otrCV += controlValue[x, y];
+						otherPieces++;
+						otherCV += controlValue[x, y];
 					}
 				}
 			}
 
-			r += (int)((myvalue - otrvalue) * playerPersonality[pThisPlayer].aiPiecePreference * _coefficientWeightPiece);
-			r += (int)((myCV - otrCV) * _coefficientWeightControl * playerPersonality[pThisPlayer].aiCVMultiplier);
+			r += (int)((myPieces - otherPieces) * playerPersonality[pThisPlayer].aiPiecePreference * _coefficientWeightPiece);
+			r += (int)((myCV - otherCV) * _coefficientWeightControl * playerPersonality[pThisPlayer].aiCVMultiplier);
 
 			// The win or loss is decided from the sign of the line term alone, before the
 			// control-value adjustments are applied.
-			if (otrvalue == 8) //game ends
+			if (otherPieces == 8) //game ends
 			{
-				if (PlayerA_win)
+				if (thisPlayerAhead)
 				{
 					r += (int)(_coefficientWin * playerPersonality[pThisPlayer].aiPlayStrength);
 				}
-				else if (PlayerB_win)
+				else if (otherPlayerAhead)
 				{
 					r -= (int)(_coefficientWin * playerPersonality[pThisPlayer].aiPlayStrength);
 				}
