@@ -851,19 +851,19 @@ namespace Mijnlieff.Model.AI
 
                     float playValue = 0;
 
-                    // minTurns is clamped to the range 0..16 before the playbook lookup.
-                    int minTurns = 16 - totalpieces;
+                    // turnsPlayed is clamped to the range 0..16 before the playbook lookup.
+                    int turnsPlayed = 16 - totalpieces;
 
-                    if (minTurns < 0) minTurns = 0;
+                    if (turnsPlayed < 0) turnsPlayed = 0;
 
-                    if (minTurns > 16) minTurns = 16;
+                    if (turnsPlayed > 16) turnsPlayed = 16;
 
                     for (int moveIndex = 0; moveIndex <  movelistcount; moveIndex++)
                     {
                         SELROZA.ZalvaRa.Log("PB testing " + moveIndex + " of " + movelistcount);
 
                         Move move = internalPotentialMoveList[moveIndex];
-                        playValue = playBook.playValue(boardRank, boardHash, minTurns, move, lastMove);
+                        playValue = playBook.playValue(boardRank, boardHash, turnsPlayed, move, lastMove);
                         move.playBookValue = (int)(playValue * _coefficientPlayBookWeight * playerPersonality[currentPlayer].aiPlayStrength);
                     }
 
@@ -985,7 +985,7 @@ namespace Mijnlieff.Model.AI
 				{
 					int subtractedDepth = tryMaxDepth - startDepth;
 
-					int contMax = (int)Math.Pow(3, startDepth);
+					int depthNodes = (int)Math.Pow(3, startDepth);
 
 					SELROZA.ZalvaRa.Log("thisSubtractedDepth=" + startDepth + " depthSize=" + subtractedDepth + " ;  maxDepth=" + tryMaxDepth + " : Evaluation starting");
                     int it = 0;
@@ -1041,14 +1041,11 @@ namespace Mijnlieff.Model.AI
 
 						if (aiInstruction == WorkingInstruction.Continue || aiInstruction == WorkingInstruction.BeQuick)
 						{
-							int basic = 0;
-
 							// On the very first move the tree search is skipped. Each move gets a
 							// small random value and is marked finished straight away.
 							if (lastMove.firstMove)
 							{
-								basic = random.Next (0, 20); // Heuristic basic value
-								aiPool [it].HV = basic;
+								aiPool [it].HV = random.Next (0, 20); // Heuristic basic value
 								aiPool [it].finished = true;
 								resetEvents [it].Reset ();
 							} 
@@ -1062,9 +1059,9 @@ namespace Mijnlieff.Model.AI
 					bool finishedEverything = false;
 					int finishCount = 0;
 					decimal totalProgress = 0;
-					string barbar = string.Empty;
+					string progressBar = string.Empty;
 
-                    int fromLoop = 0;
+                    int pollCount = 0;
 
 					while (!finishedEverything)
 					{
@@ -1076,11 +1073,11 @@ namespace Mijnlieff.Model.AI
 							finishedEverything = true;
 						}
 
-                        fromLoop++;
+                        pollCount++;
 
 						finishCount = 0;
 						totalProgress = 0;
-						barbar = string.Empty;
+						progressBar = string.Empty;
 
 						for (int i = 0; i < movelistcount; i++)
 						{
@@ -1089,18 +1086,18 @@ namespace Mijnlieff.Model.AI
 								if(aiPool[i].finished)
 								{
 									finishCount++;
-									barbar = barbar + "-";
+									progressBar = progressBar + "-";
 									totalProgress = totalProgress + 1;
 								}
 								else if(aiPool[i].working == false)
 								{
-									barbar = barbar + "_";
+									progressBar = progressBar + "_";
 								}
 								else
 								{
 									decimal thisprogress = aiPool[i].progressfraction;
 									thisprogress = Math.Floor(thisprogress * 9.9m);
-									barbar = barbar + thisprogress.ToString();
+									progressBar = progressBar + thisprogress.ToString();
 
 									totalProgress = totalProgress + aiPool[i].progressfraction;
 								}
@@ -1115,7 +1112,7 @@ namespace Mijnlieff.Model.AI
 						// Overall progress is the node weight of the depths already done plus this
 						// depth's weight scaled by how far the workers have got, all divided by
 						// nodesTotal.
-						progress = (totalProgress/movelistcount) * contMax + cumulativenodes;
+						progress = (totalProgress/movelistcount) * depthNodes + cumulativenodes;
 						progress = progress / nodesTotal;
 
 						// The constant is reused here as a polling interval in milliseconds, so
@@ -1143,8 +1140,8 @@ namespace Mijnlieff.Model.AI
 
 								if (move.pass == false)
 								{
-									int ovl = (int)(playerPersonality [currentPlayer].aiCVMultiplier * controlValue[move.x, move.y]);
-									move.calculatedvalue += ovl;
+									int controlBonus = (int)(playerPersonality [currentPlayer].aiCVMultiplier * controlValue[move.x, move.y]);
+									move.calculatedvalue += controlBonus;
 
 									move.calculatedvalue += move.learnedvalue;
 									move.calculatedvalue += move.playBookValue;
@@ -1177,7 +1174,7 @@ namespace Mijnlieff.Model.AI
 						}
 					}
 
-					cumulativenodes = cumulativenodes + contMax;
+					cumulativenodes = cumulativenodes + depthNodes;
 					internalPotentialMoveList.Sort();
                     MakeCopyOfMoveList();
 
