@@ -62,12 +62,11 @@ namespace Mijnlieff.Model
 
         public object Serialize()
         {
-            List<object> localListContent = new List<object>();
-            localListContent.Add(this.playerIndex);
-            localListContent.Add(this.position.column);
-            localListContent.Add(this.position.row);
-            localListContent.Add(this.tileType.Symbol());
-            var list = localListContent;
+            List<object> list = new List<object>();
+            list.Add(this.playerIndex);
+            list.Add(this.position.column);
+            list.Add(this.position.row);
+            list.Add(this.tileType.Symbol());
             // Synced is the default and is written as four elements; a fifth "S" or "D" marks the
             // other states.
             if (this.state != TurnState.Synced)
