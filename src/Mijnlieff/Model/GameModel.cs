@@ -163,15 +163,15 @@ namespace Mijnlieff.Model
 
 			// The highlight list is built before the player swaps, so it reflects the state left
 			// by the last turn.
-			List<GridCoordinate> hlist = GetHighlightList();
-			UnityEngine.Debug.Log("Old player played at " + lastTurn.position + ". New player has " + hlist.Count + " possible moves");
+			List<GridCoordinate> highlightList = GetHighlightList();
+			UnityEngine.Debug.Log("Old player played at " + lastTurn.position + ". New player has " + highlightList.Count + " possible moves");
 
 			currentPlayer = (currentPlayer == 0) ? 1 : 0;
 
 			// A blocked turn is stored with TileType.None, so the game ends when a blocked turn is
 			// followed by a player with no legal moves, or when the new player's stack is empty.
-			bool valid = lastTurn.tileType != TileType.None;
-			if (grid.stackArray[currentPlayer].Count == 0 || (!valid && hlist.Count == 0))
+			bool lastTurnPlaced = lastTurn.tileType != TileType.None;
+			if (grid.stackArray[currentPlayer].Count == 0 || (!lastTurnPlaced && highlightList.Count == 0))
 			{
 				state = GetGameOverState();
 			}
@@ -384,14 +384,14 @@ namespace Mijnlieff.Model
 
 			// Game time may arrive as an integer or a double depending on its value, so both forms
 			// are accepted; any other form leaves the current time unchanged.
-			object ogt = d_obj["gt"];
-			if (ogt is Int64)
+			object storedGameTime = d_obj["gt"];
+			if (storedGameTime is Int64)
 			{
-				gameTime = (Int64)ogt;
+				gameTime = (Int64)storedGameTime;
 			}
-			else if (ogt is double)
+			else if (storedGameTime is double)
 			{
-				gameTime = (float)((double)ogt);
+				gameTime = (float)((double)storedGameTime);
 			}
 
 			List<object> pl = (List<object>)d_obj["pl"];
@@ -412,7 +412,7 @@ namespace Mijnlieff.Model
 			DateTime ts;
 			if (d_obj.ContainsKey("t") && DateTime.TryParse((string)d_obj["t"], out ts))
 			{
-				lastUpdate = (DateTime)ts;
+				lastUpdate = ts;
 			}
 
 			// Only the presence of the key matters, not its value.
@@ -620,7 +620,6 @@ namespace Mijnlieff.Model
 			int consecutiveBlockedCount = 0;
 			int maxConsecutiveBlockedCount = 0;
 
-			int turnIndex = 0;
 			foreach (TurnModel tm in turnList)
 			{
 				if (tm.playerIndex == a_opponentIndex && tm.state != TurnState.NotYetDisplayed)
@@ -637,8 +636,6 @@ namespace Mijnlieff.Model
 						consecutiveBlockedCount = 0;
 					}
 				}
-
-				turnIndex++;
 			}
 
 			return maxConsecutiveBlockedCount;
