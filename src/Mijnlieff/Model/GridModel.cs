@@ -225,7 +225,7 @@ namespace Mijnlieff.Model
 
 
 
-			for (int dindex = 0; dindex < 4; dindex++)
+			for (int dindex = 0; dindex < deltaList.GetLength(0); dindex++)
 			{
 				int dx = deltaList[dindex, 0];
 				int dy = deltaList[dindex, 1];
@@ -314,9 +314,7 @@ namespace Mijnlieff.Model
 					if (grid[col, row] != null)
 					{
 						e.MoveNext();
-						string oent = (string) e.Current;
-
-						grid[col, row].Deserialize(oent);
+						grid[col, row].Deserialize((string) e.Current);
 					}
 				}
 			}
