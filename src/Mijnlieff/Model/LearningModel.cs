@@ -35,9 +35,9 @@ namespace Mijnlieff.Model
         public void PrePopulate()
         {
             ZalvaRa.Log (" LearningModel : Calling PrePopulate! ");
-            foreach (GameDump a_game in LearningDump.gameDumpList)
+            foreach (GameDump gameDump in LearningDump.gameDumpList)
             {
-                StoredGame store = new StoredGame (a_game.rank, a_game.light, a_game.winMargin, a_game.boardHash, a_game.turnList);
+                StoredGame store = new StoredGame (gameDump.rank, gameDump.light, gameDump.winMargin, gameDump.boardHash, gameDump.turnList);
                 // Marked as already sent and dated yesterday so they are never uploaded and always
                 // look older than anything recorded today.
                 store.m_savedToServer = true;

@@ -2,9 +2,9 @@ namespace Mijnlieff.Model
 {
 	public static class TileColourExtensions
 	{
-		public static char Symbol(this TileColour a_obj)
+		public static char Symbol(this TileColour a_colour)
 		{
-			return a_obj == TileColour.Light ? '^' : 'v';
+			return a_colour == TileColour.Light ? '^' : 'v';
 		}
 	}
 }

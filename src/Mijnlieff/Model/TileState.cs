@@ -2,9 +2,9 @@ namespace Mijnlieff.Model
 {
 	public static class TileStateExtensions
 	{
-		public static char Symbol(this TileState a_obj)
+		public static char Symbol(this TileState a_state)
 		{
-			return a_obj == TileState.Played ? '1' : '0';
+			return a_state == TileState.Played ? '1' : '0';
 		}
 	}
 }
