@@ -581,11 +581,11 @@ public class GameController : MonoBehaviour, Mijnlieff.Controller.IGameControlle
 		if(listChanged)
 		{
 			int newlen = invitedFacebookFriendsList.Count;
-			Dictionary<string, object> requestsBranch = SELROZA.Exoset.GetBranchAsDictionary("FacebookRequests");
+			Dictionary<string, object> o = SELROZA.Exoset.GetBranchAsDictionary("FacebookRequests");
 			// Numbers parsed from Exoset JSON arrive as long, so they must be unboxed as long
 			// before narrowing to int. A direct (int) cast of the boxed value would throw.
-			int toUnlockBackgrounds = (int)(long)requestsBranch["ToUnlockBackgrounds"];
-			int toUnlockTileSets = (int)(long)requestsBranch["ToUnlockTileSets"];
+			int toUnlockBackgrounds = (int)(long)o["ToUnlockBackgrounds"];
+			int toUnlockTileSets = (int)(long)o["ToUnlockTileSets"];
 			
 			AppStore.Product backgroundsProduct = appStore.GetProduct("backgrounds");
 			AppStore.Product tilesetsProduct = appStore.GetProduct("themes");
